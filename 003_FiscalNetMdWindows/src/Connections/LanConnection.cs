@@ -1,0 +1,229 @@
+using FiscalNetMd.Models;
+using FiscalNetMr4.Model;
+using FiscalNetMr4.Services;
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace FiscalNetMd.Windows.Connections
+{
+    /// <summary>
+    /// Device link over TCP, chosen per AppSettings.BrandEchipament; Open must succeed before any
+    /// stream call, since tcpClient is null until then.
+    /// </summary>
+    class LanConnection : Interfaces.IConnection
+    {
+        private TcpClient tcpClient;
+
+        public Interfaces.ConnectionType ConnectionType
+        {
+            get => throw new NotImplementedException();
+        }
+        /// <summary>
+        /// Static, so a port set by one instance carries over to every later LanConnection.
+        /// </summary>
+        static string port = "8000";
+        public string Port { get => port; set => port = value; }
+        public string BaudRate
+        {
+            get => throw new NotImplementedException();
+            set => throw new NotImplementedException();
+        }
+        public string BtName
+        {
+            get => throw new NotImplementedException();
+            set => throw new NotImplementedException();
+        }
+        public string IpAdress { get; set; }
+
+        public OperationResult Close()
+        {
+            tcpClient.GetStream().Close();
+            return new OperationResult(true, "", "", null);
+        }
+
+        public bool IsData()
+        {
+            return tcpClient.GetStream().DataAvailable;
+        }
+
+        public Task<byte[]> ReadAsync(byte[] buffer, int ofset, int lenght)
+        {
+            throw new NotImplementedException();
+        }
+
+        public OperationResult Open(string name)
+        {
+            tcpClient = new TcpClient();
+            var OpResult = new OperationResult(true, "", "", null);
+            try
+            {
+                // Known brands override any Port set by the caller; other brands keep the current
+                // value.
+                if (AppSettings.BrandEchipament == "Tremol")
+                {
+                    Port = "8000";
+                }
+                if (AppSettings.BrandEchipament == "Datecs")
+                {
+                    Port = "3999";
+                }
+                // Always true for the fresh client made just above, so every Open makes a new
+                // connection.
+                if (!tcpClient.Connected)
+                {
+                    int port1 = Convert.ToInt32(Port);
+                    tcpClient.Connect(AppSettings.AdresaEchipament, port1);
+                    if (AppSettings.BrandEchipament == "Tremol")
+                    {
+                        // The password line is sent first, then this single byte; the loop reads
+                        // replies until the first byte is '@' (accepted) or an unknown value.
+                        byte[] Buffer = new byte[1] { 9 };
+                        var Result = new byte[10];
+                        var pswd = Encoding.ASCII.GetBytes("123456\n");
+                        tcpClient.GetStream().Write(pswd, 0, pswd.Length);
+                        tcpClient.GetStream().Write(Buffer, 0, Buffer.Length);
+                        while (true)
+                        {
+                            // Only Result[0] is checked; the byte is left over from the previous
+                            // pass if the read returns nothing.
+                            tcpClient.GetStream().Read(Result, 0, Result.Length);
+                            if (Convert.ToChar(Result[0]) == '@')
+                            {
+                                OpResult.Succeded = true;
+                                return OpResult;
+                            }
+                            else if (Convert.ToChar(Result[0]) == 'P')
+                            {
+                                tcpClient.GetStream().Write(pswd, 0, pswd.Length);
+                            }
+                            else if (Convert.ToChar(Result[0]) == 'p')
+                            {
+                                tcpClient.GetStream().Write(pswd, 0, pswd.Length);
+                            }
+                            else
+                            {
+                                // An unexpected reply leaves the loop, and Open still returns the
+                                // success result built above.
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                // After a failure the client is replaced, so Connected stays false and later calls
+                // try Open again.
+                this.tcpClient = new TcpClient();
+                OpResult.Succeded = false;
+                OpResult.ResultInfo = e.Message;
+                return OpResult;
+            }
+            return OpResult;
+        }
+
+        public byte[] Read(byte[] buffer, int ofset, int lenght)
+        {
+            var Result = buffer;
+            if (!tcpClient.Connected)
+            {
+                // The result of the reconnect is ignored; GetStream throws if it failed, outside
+                // the try.
+                Open(AppSettings.AdresaEchipament);
+            }
+            var Stream = tcpClient.GetStream();
+            try
+            {
+                // The offset and length parameters are ignored: it reads into the whole buffer
+                // from index 0, and errors are swallowed, so the caller gets the buffer unchanged.
+                Stream.Read(Result, 0, buffer.Length);
+                Stream.Flush();
+            }
+            catch (Exception)
+            {
+            }
+            return Result;
+        }
+
+        public async Task<int> ReadByte()
+        {
+            if (!tcpClient.Connected)
+            {
+                Open(AppSettings.AdresaEchipament);
+            }
+            var Stream = tcpClient.GetStream();
+            try
+            {
+                int Result;
+                // -1 means end of stream, so this spins until a byte arrives or the read throws.
+                do
+                {
+                    Result = Stream.ReadByte();
+                    Stream.Flush();
+                } while (Result == -1);
+                return Result;
+            }
+            catch (Exception)
+            {
+            }
+            // 0 on any exception, which cannot be told apart from a received zero byte.
+            return 0;
+        }
+
+        public OperationResult Write(byte[] byteToSend)
+        {
+            var Operation = new OperationResult(true, "", "", null);
+            try
+            {
+                if (!tcpClient.Connected)
+                {
+                    Operation = Open(AppSettings.AdresaEchipament);
+                }
+                if (Operation.Succeded)
+                {
+                    var Stream = tcpClient.GetStream();
+                    Stream.Write(byteToSend, 0, byteToSend.Length);
+                    Stream.Flush();
+                }
+                else
+                {
+                    Operation.Succeded = false;
+                    Operation.ResultInfo = "Nu s-a putut conecta";
+                }
+            }
+            catch (Exception e)
+            {
+                Operation.Succeded = false;
+                Operation.ResultInfo = e.Message;
+            }
+            return Operation;
+        }
+
+        public void DiscardInBuffer()
+        {
+            if (tcpClient == null)
+            {
+                // An empty name is fine because Open uses AppSettings.AdresaEchipament, not the
+                // argument.
+                Open("");
+            }
+            if (tcpClient.Connected)
+            {
+                try
+                {
+                    // On a NetworkStream Flush does nothing, so unread input is not discarded.
+                    tcpClient.GetStream().Flush();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+        public int Avaible()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

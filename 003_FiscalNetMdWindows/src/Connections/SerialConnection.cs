@@ -1,0 +1,152 @@
+using FiscalNetMd.Interfaces;
+using FiscalNetMd.Models;
+using FiscalNetMr4.Model;
+using System;
+using System.IO.Ports;
+using System.Threading.Tasks;
+
+namespace FiscalNetMd.Windows.Connections
+{
+    /// <summary>
+    /// AdresaEchipament is taken as "PORT:BAUD"; an empty setting leaves SerialPort null and every
+    /// other member throws.
+    /// </summary>
+    class SerialConnection : IConnection
+    {
+        SerialPort SerialPort;
+
+        public ConnectionType ConnectionType => throw new NotImplementedException();
+
+        public string Port { get; set; }
+        public string BaudRate { get; set; }
+        public string BtName { get; set; }
+        public string IpAdress { get; set; }
+
+        public SerialConnection()
+        {
+            if (!String.IsNullOrEmpty(AppSettings.AdresaEchipament))
+            {
+                // Without a ':' the index [1] throws IndexOutOfRangeException in the constructor.
+                string[] detalii = AppSettings.AdresaEchipament.Split(':');
+                SerialPort = new SerialPort()
+                {
+                    BaudRate = Convert.ToInt32(detalii[1]),
+                    PortName = detalii[0],
+                    ReadTimeout = 1500,
+                    WriteTimeout = 1500
+                };
+            }
+        }
+
+        public int Avaible()
+        {
+            throw new NotImplementedException();
+        }
+
+        public OperationResult Close()
+        {
+            OperationResult Result = new OperationResult(false, "", "", null);
+            // Reports success only when the port was open; closing an already closed port returns
+            // false with "Not Open".
+            if (SerialPort.IsOpen)
+            {
+                SerialPort.Close();
+                Result = new OperationResult(true, "", "", null);
+            }
+            else
+            {
+                Result = new OperationResult(false, "Not Open", "", null);
+            }
+            return Result;
+        }
+
+        public void DiscardInBuffer()
+        {
+        }
+
+        public bool IsData()
+        {
+            if (SerialPort.BytesToRead != 0)
+                return true;
+            return false;
+
+        }
+
+        public OperationResult Open(string name)
+        {
+            OperationResult Result = new OperationResult(false, "", "", null);
+            if (SerialPort.IsOpen == false)
+            {
+                try
+                {
+                    // Open failures are swallowed and success is returned anyway, so the next
+                    // Write or Read shows the error.
+                    SerialPort.Open();
+                }
+                catch (Exception)
+                {
+                }
+                Result = new OperationResult(true, "", "", null);
+            }
+            else
+            {
+                Result = new OperationResult(true, "Is open", "", null);
+            }
+            return Result;
+        }
+        public byte[] Read(byte[] buffer, int ofset, int lenght)
+        {
+            if (!SerialPort.IsOpen)
+            {
+                SerialPort.Open();
+            }
+            var Result = buffer;
+            // Reads up to buffer.Length bytes at index 0 and returns the same array; the byte
+            // count read is not returned, so leftover contents can stay.
+            SerialPort.Read(Result, 0, Result.Length);
+            return Result;
+        }
+        public async Task<byte[]> ReadAsync(byte[] buffer, int ofset, int lenght)
+        {
+            byte[] buff = buffer;
+            await Task.Run(() =>
+            {
+                if (!SerialPort.IsOpen)
+                {
+                    SerialPort.Open();
+                }
+                SerialPort.Read(buff, 0, buff.Length);
+            });
+            return buff;
+        }
+
+        public async Task<int> ReadByte()
+        {
+            if (!SerialPort.IsOpen)
+            {
+                SerialPort.Open();
+            }
+            return SerialPort.ReadByte();
+        }
+
+        public OperationResult Write(byte[] byteToSend)
+        {
+            OperationResult result = new OperationResult(false, "", "", null);
+            if (!SerialPort.IsOpen)
+            {
+                // The Open result is replaced below, so only the write's outcome is reported.
+                result = Open("");
+            }
+            try
+            {
+                SerialPort.Write(byteToSend, 0, byteToSend.Length);
+                result = new OperationResult(true, "", "", null);
+            }
+            catch (Exception e)
+            {
+                result = new OperationResult(false, e.Message, "", null);
+            }
+            return result;
+        }
+    }
+}
