@@ -254,13 +254,31 @@ namespace FiscalNetMd
             Analytics.TrackEvent(evt);
         }
 
+        /// <summary>
+        /// Shows AlertPopUp with the texts, waits for a button and closes it; true for Ok, false for Cancel.
+        /// </summary>
         public static async Task<bool> DiscplayAlert(string Icon, string Title, string Message, string Btn_Cancel, string Btn_Ok)
         {
-            return false;
+            PopUps.AlertPopUp alert = new PopUps.AlertPopUp()
+            {
+                IconString = Icon,
+                TitleString = Title,
+                MessageString = Message,
+                Btn_CancelString = Btn_Cancel,
+                Btn_OkString = Btn_Ok
+            };
+            await Application.Current.MainPage.Navigation.PushModalAsync(alert, false);
+            await alert.PageClosedTask;
+            await Application.Current.MainPage.Navigation.PopModalAsync(false);
+            return alert.Result;
         }
 
+        /// <summary>
+        /// The alert with one button, captioned Btn_Cancel.
+        /// </summary>
         public static async Task DiscplayAlert(string Icon, string Title, string Message, string Btn_Cancel)
         {
+            await DiscplayAlert(Icon, Title, Message, "", Btn_Cancel);
         }
 
         /// <summary>
@@ -512,6 +530,7 @@ namespace FiscalNetMd
                             Validat = Decimal.TryParse(pretString, out pret);
                             if (!Validat)
                             {
+                                receipt.OperationResult = new OperationResult(false, "Pret in format incorect", MesajEroare, null);
                                 WriteLogWithNotification(true, InfoLinie, "Pret in format incorect", "", MesajEroare, "Pret in format incorect");
                             }
                         }
@@ -523,10 +542,12 @@ namespace FiscalNetMd
 
                             if (!Validat)
                             {
+                                receipt.OperationResult = new OperationResult(false, "Cantitate in format incorect", MesajEroare, null);
                                 WriteLogWithNotification(true, InfoLinie, "Cantitate in format incorect", "", MesajEroare, "Cantitate in format incorect");
                             }
                             else if (cantitate < 0)
                             {
+                                receipt.OperationResult = new OperationResult(false, "Cantitatea nu poate fi negativa", MesajEroare, null);
                                 WriteLogWithNotification(true, InfoLinie, "Cantitatea nu poate fi negativa", "", MesajEroare, "Cantitatea nu poate fi negativa");
                                 Validat = false;
                             }

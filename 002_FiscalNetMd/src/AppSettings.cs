@@ -40,7 +40,7 @@ namespace FiscalNetMd
        /// <summary>
        /// Starea licentei
        /// </summary>
-       private static LicenceStatus licenseStatus = LicenceStatus.Expired;
+       private static LicenceStatus licenseStatus = LicenceStatus.TrialExpired;
 
        /// <summary>
        /// Proprietatea este True daca aplicatia s-a initializat cu succes

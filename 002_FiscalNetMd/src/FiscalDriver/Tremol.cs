@@ -912,8 +912,8 @@ namespace FiscalNetMd.FiscalDriver
         }
 
         /// <summary>
-        /// Returns the discount amount for the line after lineNumber when its type code is "4" (the
-        /// Price value divided by 100) or "2" (a percentage of Price × Quantity, stored × 100).
+        /// Returns the discount amount for the line after lineNumber: its value for DiscountVal, or
+        /// that percentage of Price × Quantity for DiscountProc.
         /// </summary>
         public decimal DiscountValue(ReceiptLine x, int lineNumber)
         {
@@ -922,14 +922,12 @@ namespace FiscalNetMd.FiscalDriver
 
             switch (this.GetNextPozDiscountType(lineNumber))
             {
-                case "4":
-                    vDisc = Convert.ToDecimal(this.GetNextPozDiscountValue(lineNumber)) / 100;
+                case "DiscountVal":
+                    vDisc = this.GetNextPozDiscountValue(lineNumber);
                     break;
-                case "2":
-                    // For example, a stored value of 1000 is read as 1000 / 100 / 100 = 0.10, so a
-                    // 50.00 line total gives 5.00.
-                    decimal disc = Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber - 1)) / 100 / 100;
-                    vDisc = pretTotal * disc;
+                case "DiscountProc":
+                    // For example, a value of 10 (percent) on a 50.00 line total gives 5.00.
+                    vDisc = pretTotal * this.GetNextPozDiscountValue(lineNumber) / 100;
                     break;
             }
 
@@ -943,12 +941,11 @@ namespace FiscalNetMd.FiscalDriver
 
             switch (this.GetNextPozDiscountType(lineNumber))
             {
-                case "3":
-                    vInc = Convert.ToDecimal(this.GetNextPozDiscountValue(lineNumber)) / 100;
+                case "MajVal":
+                    vInc = this.GetNextPozDiscountValue(lineNumber);
                     break;
-                case "1":
-                    decimal disc = Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber - 1)) / 100 / 100;
-                    vInc = pretTotal * disc;
+                case "MajProc":
+                    vInc = pretTotal * this.GetNextPozDiscountValue(lineNumber) / 100;
                     break;
             }
 
@@ -969,10 +966,10 @@ namespace FiscalNetMd.FiscalDriver
             decimal TotalValueReturn = rec.ReceiptLines.Where(x => x.RType == "Return").Sum(x => (x.Price * x.Quantity));
             totalValue = totalValue - TotalValueVoid - TotalValueReturn;
             decimal subTotalValue = Math.Round(rec.ReceiptLines.Where(x => x.RType == "Subtotal").Sum(x =>
-                (this.GetNextPozDiscountType(x.LineNumber - 1) == "4" ? Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber - 1) / 100) : 0) +
-                (this.GetNextPozDiscountType(x.LineNumber - 1) == "2" ? (totalValue * (Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber - 1)) / 100 / 100)) : 0) +
-                (this.GetNextPozDiscountType(x.LineNumber - 1) == "1" ? Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber)) / 100 : 0) +
-                (this.GetNextPozDiscountType(x.LineNumber - 1) == "3" ? (totalValue * (Convert.ToDecimal(this.GetNextPozDiscountValue(x.LineNumber - 1)) / 100 / 100)) : 0)
+                (this.GetNextPozDiscountType(x.LineNumber - 1) == "DiscountVal" ? this.GetNextPozDiscountValue(x.LineNumber - 1) : 0) +
+                (this.GetNextPozDiscountType(x.LineNumber - 1) == "DiscountProc" ? (totalValue * this.GetNextPozDiscountValue(x.LineNumber - 1) / 100) : 0) -
+                (this.GetNextPozDiscountType(x.LineNumber - 1) == "MajVal" ? this.GetNextPozDiscountValue(x.LineNumber - 1) : 0) -
+                (this.GetNextPozDiscountType(x.LineNumber - 1) == "MajProc" ? (totalValue * this.GetNextPozDiscountValue(x.LineNumber - 1) / 100) : 0)
                 )
             , 2, MidpointRounding.AwayFromZero);
             var valoareBonFinal = totalValue - subTotalValue;
@@ -1148,7 +1145,7 @@ namespace FiscalNetMd.FiscalDriver
         {
             OperationResult fz = new OperationResult(true, "", "", null);
 
-            await SendCommandGetArray("{0}", '/');
+            await SendCommandGetArray("{0}", '*');
 
             return fz;
         }
@@ -1193,76 +1190,11 @@ namespace FiscalNetMd.FiscalDriver
                 string[] comanda1 = await SendCommandGetArray("a");
                 string resp1 = comanda1[1];
 
-                List<byte> dataByte = new List<byte>();
                 string output = await SendCommandGetString(@"I");
                 string my2 = output.Substring(1);
                 char[] delimitator = { ';' };
                 await SendCommand(true, "UF;4etene");
-                int line;
-                List<byte> temp2 = new List<byte>();
-                // The header line, which ends with a 10, holds the total byte count and the page
-                // count separated by ';'. It is acknowledged with "OK\r\n".
-                while (true)
-                {
-                    if ((line = await melvavelConnection.ReadByte()) != 10)
-                    {
-                        temp2.Add((byte)line);
-                        Console.Write(line);
-                        Console.Write(' ');
-                        continue;
-                    }
-                    break;
-                }
-                byte[] arr = Encoding.ASCII.GetBytes("OK\r\n");
-                melvavelConnection.Write(arr);
-
-                string[] resPage = Encoding.ASCII.GetString(temp2.ToArray()).Split(new char[] { ';' });
-                int nrTotal = int.Parse(resPage[0]);
-                int countTotal = int.Parse(resPage[1].Trim());
-                Crc16 crc16 = new Crc16();
-                DateTime dt0 = DateTime.Now;
-                while (true)
-                {
-                    if (dataByte.Count >= nrTotal)
-                    {
-                        break;
-                    }
-                    int l = await melvavelConnection.ReadByte();
-                    int count = (int)l;
-                    l = await melvavelConnection.ReadByte();
-                    // Each page starts with a 2-byte little-endian length. A low byte of 0x10 and
-                    // a high byte of 0x01 give 256 + 16 = 272.
-                    int countpag = (l << 8) + count;
-                    while ((DateTime.Now - dt0).TotalMilliseconds < 30000)
-                    {
-                        // Waits until the page data and its two CRC bytes have all arrived. There
-                        // is a 30 s limit since the last accepted page.
-                        if (melvavelConnection.Avaible() >= countpag + 2)
-                        {
-                            byte[] temp3 = new byte[countpag];
-                            melvavelConnection.Read(temp3, 0, temp3.Length);
-
-                            l = await melvavelConnection.ReadByte();
-                            int crc1 = (int)l;
-                            l = await melvavelConnection.ReadByte();
-                            byte[] computedHash0 = crc16.ComputeHash(temp3);
-                            // The page is kept and acknowledged only when both CRC bytes match. A
-                            // page that does not match is not acknowledged.
-                            if (crc1 == (int)computedHash0[0] && l == (int)computedHash0[1])
-                            {
-                                dataByte.AddRange(temp3);
-                                arr = Encoding.ASCII.GetBytes("OK\r\n");
-                                melvavelConnection.Write(arr);
-                                dt0 = DateTime.Now;
-                                break;
-                            }
-                        }
-                        else
-                        {
-                            Thread.Sleep(50);
-                        }
-                    }
-                }
+                List<byte> dataByte = await CitestePagini();
                 string fileNameFinal = "Raport_JE_Perioada " + deLa.ToString("dd.MM.yyyy") + " - " + panaLa.ToString("dd.MM.yyyy") + ".txt";
                 if (!String.IsNullOrEmpty(fileNameFinal))
                 {
@@ -1307,6 +1239,171 @@ namespace FiscalNetMd.FiscalDriver
             return fz;
         }
 
+        /// <summary>
+        /// Reads a paged answer: a header line "total;pages", then pages of a 2-byte little-endian
+        /// length, the data and 2 CRC bytes; each header and good page is acknowledged with
+        /// "OK\r\n". Waiting more than 30 s for a page ends with a timeout error.
+        /// </summary>
+        private async Task<List<byte>> CitestePagini()
+        {
+            List<byte> dataByte = new List<byte>();
+            int line;
+            List<byte> temp2 = new List<byte>();
+            // The header line, which ends with a 10, holds the total byte count and the page
+            // count separated by ';'. It is acknowledged with "OK\r\n".
+            while (true)
+            {
+                if ((line = await melvavelConnection.ReadByte()) != 10)
+                {
+                    temp2.Add((byte)line);
+                    Console.Write(line);
+                    Console.Write(' ');
+                    continue;
+                }
+                break;
+            }
+            byte[] arr = Encoding.ASCII.GetBytes("OK\r\n");
+            melvavelConnection.Write(arr);
+
+            string[] resPage = Encoding.ASCII.GetString(temp2.ToArray()).Split(new char[] { ';' });
+            int nrTotal = int.Parse(resPage[0]);
+            int countTotal = int.Parse(resPage[1].Trim());
+            Crc16 crc16 = new Crc16();
+            DateTime dt0 = DateTime.Now;
+            while (true)
+            {
+                if (dataByte.Count >= nrTotal)
+                {
+                    break;
+                }
+                int l = await melvavelConnection.ReadByte();
+                int count = (int)l;
+                l = await melvavelConnection.ReadByte();
+                // Each page starts with a 2-byte little-endian length. A low byte of 0x10 and
+                // a high byte of 0x01 give 256 + 16 = 272.
+                int countpag = (l << 8) + count;
+                while ((DateTime.Now - dt0).TotalMilliseconds < 30000)
+                {
+                    // Waits until the page data and its two CRC bytes have all arrived. There
+                    // is a 30 s limit since the last accepted page.
+                    if (melvavelConnection.Avaible() >= countpag + 2)
+                    {
+                        byte[] temp3 = new byte[countpag];
+                        melvavelConnection.Read(temp3, 0, temp3.Length);
+
+                        l = await melvavelConnection.ReadByte();
+                        int crc1 = (int)l;
+                        l = await melvavelConnection.ReadByte();
+                        byte[] computedHash0 = crc16.ComputeHash(temp3);
+                        // The page is kept and acknowledged only when both CRC bytes match. A
+                        // page that does not match is not acknowledged.
+                        if (crc1 == (int)computedHash0[0] && l == (int)computedHash0[1])
+                        {
+                            dataByte.AddRange(temp3);
+                            arr = Encoding.ASCII.GetBytes("OK\r\n");
+                            melvavelConnection.Write(arr);
+                            dt0 = DateTime.Now;
+                            break;
+                        }
+                    }
+                    else
+                    {
+                        Thread.Sleep(50);
+                    }
+                    if ((DateTime.Now - dt0).TotalMilliseconds >= 30000)
+                    {
+                        throw new GException0(GEnum0.const_3);
+                    }
+                }
+            }
+            return dataByte;
+        }
+
+        /// <summary>
+        /// Shows two lines on the customer display with command '$'.
+        /// </summary>
+        public async Task<OperationResult> MesajDisplay(string rand1, string rand2)
+        {
+            OperationResult fz = new OperationResult(true, "", "", null);
+            try
+            {
+                await SendCommand(true, "${0};{1}", fix_len(rand1, 20), fix_len(rand2, 20));
+            }
+            catch (Exception e)
+            {
+                fz = new OperationResult(false, e.Message, "", null);
+            }
+            return fz;
+        }
+
+        /// <summary>
+        /// Exports the XML files of the period; the dates are turned into Z numbers as Rapoarte does.
+        /// </summary>
+        public async Task<OperationResult> ExportAnafFiles(DateTime deLa, DateTime panaLa, string exportPath)
+        {
+            try
+            {
+                int z1 = int.Parse(await ZNumber(deLa, 1));
+                int z2 = int.Parse(await ZNumber(panaLa, 2));
+                return await ExportAnafFiles(z1, z2, exportPath, "XML_Perioada_" + deLa.ToString("dd-MM-yyyy") + "_" + panaLa.ToString("dd-MM-yyyy") + ".zip");
+            }
+            catch (Exception e)
+            {
+                return new OperationResult(false, e.Message, "", null);
+            }
+        }
+
+        public async Task<OperationResult> ExportAnafFiles(int nrZDeLa, int nrZPanaLa, string exportPath)
+        {
+            return await ExportAnafFiles(nrZDeLa, nrZPanaLa, exportPath, "XML_Z_" + nrZDeLa + "_" + nrZPanaLa + ".zip");
+        }
+
+        /// <summary>
+        /// Asks the device for the XML archive of the Z range and writes it into exportPath;
+        /// ResultInfo is the full path of the written file.
+        /// </summary>
+        private async Task<OperationResult> ExportAnafFiles(int nrZDeLa, int nrZPanaLa, string exportPath, string numeFisier)
+        {
+            try
+            {
+                await SendCommand(true, "|J0;Z;{0};{1};X", nrZDeLa, nrZPanaLa);
+                List<byte> dataByte = await CitestePagini();
+                Directory.CreateDirectory(exportPath);
+                string fisier = Path.Combine(exportPath, numeFisier);
+                File.WriteAllBytes(fisier, dataByte.ToArray());
+                return new OperationResult(true, fisier, "", null);
+            }
+            catch (Exception e)
+            {
+                return new OperationResult(false, e.Message, "", null);
+            }
+        }
+
+        public OperationResult SaveSettings(Setting setting)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<OperationResult> SetariEchipament()
+        {
+            throw new NotImplementedException();
+        }
+
+        public OperationResult ExecutaOperatiune(out object objReturn, string operatiune)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<OperationResult> CreatePacket(int command, string arguments)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> ReadPacket()
+        {
+            throw new NotImplementedException();
+        }
+
         public async Task<OperationResult> TestDriver(int param)
         {
             OperationResult result = new OperationResult(true, "", "", null);
@@ -1316,8 +1413,7 @@ namespace FiscalNetMd.FiscalDriver
                 try
                 {
                     // Only the first field of the reply is used. A reply that contains four NUL
-                    // characters is reported as failed, but it is still stored as
-                    // SerialEchipament.
+                    // characters is reported as failed and is not stored as SerialEchipament.
                     string[] response = await SendCommandGetArray("{0}", '`');
                     if (response.Length < 1)
                     {
@@ -1329,8 +1425,11 @@ namespace FiscalNetMd.FiscalDriver
                     {
                         result = new OperationResult(false, response[0], "", null);
                     }
-                    AppSettings.SerialEchipament = response[0];
-                    AppSettings.SetSettings();
+                    else
+                    {
+                        AppSettings.SerialEchipament = response[0];
+                        AppSettings.SetSettings();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -1351,9 +1450,6 @@ namespace FiscalNetMd.FiscalDriver
                     {
                         result = new OperationResult(false, response[0], "", null);
                     }
-
-                    AppSettings.SerialEchipament = response[0];
-                    AppSettings.SetSettings();
                 }
                 catch (Exception e)
                 {

@@ -95,7 +95,7 @@ namespace FiscalNetMd.WebServices
                 {
                     ReceitList = await HttpContext.ParseJsonAsync<List<string>>();
 
-                    if(AppSettings.LicenseStatus==LicenceStatus.Expired&&!ReceitList.Contains("Z^")&&!ReceitList.Contains("X^")&& !ReceitList.Contains("STATUS^"))
+                    if(AppSettings.LicenseStatus==LicenceStatus.TrialExpired&&!ReceitList.Contains("Z^")&&!ReceitList.Contains("X^")&& !ReceitList.Contains("STATUS^"))
                     {
                         ReceitList.Add("TL^******^B^C");
                         ReceitList.Add("TL^* APLICATIE NELICENTIATA *^B^C");

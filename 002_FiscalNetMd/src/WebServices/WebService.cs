@@ -6,6 +6,19 @@ namespace FiscalNetMd.WebServices
 {
     public class WebService
     {
+        /// <summary>
+        /// Starts the receipt API with ReceiptController on url and keeps it in AppSettings.WebServer;
+        /// each front end calls it from IDeviceInfo.StartApi.
+        /// </summary>
+        public static void StartApi(string url = "http://127.0.0.1:65400/")
+        {
+            var server = new WebServer(url, RoutingStrategy.Regex);
+            server.RegisterModule(new WebApiModule());
+            server.Module<WebApiModule>().RegisterController<ReceiptController>();
+            AppSettings.WebServer = server;
+            server.RunAsync();
+        }
+
         private static void Main(string[] args)
         {
             string url = "http://127.0.0.1:65400/";

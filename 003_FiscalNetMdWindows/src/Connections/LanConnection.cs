@@ -1,6 +1,4 @@
 using FiscalNetMd.Models;
-using FiscalNetMr4.Model;
-using FiscalNetMr4.Services;
 using System;
 using System.Net.Sockets;
 using System.Text;
@@ -223,7 +221,7 @@ namespace FiscalNetMd.Windows.Connections
         }
         public int Avaible()
         {
-            throw new NotImplementedException();
+            return tcpClient.Available;
         }
     }
 }

@@ -1,6 +1,5 @@
 using FiscalNetMd.Interfaces;
 using FiscalNetMd.Models;
-using FiscalNetMr4.Model;
 using System;
 using System.IO.Ports;
 using System.Threading.Tasks;
