@@ -14,7 +14,7 @@ namespace FiscalNetMd.Bindings
     /// View model for the register setup screen: the chosen brand, link type and device address,
     /// the lists the pickers show, and the commands behind the buttons.
     /// </summary>
-    public class AmefConfigBinding: System.ComponentModel.INotifyPropertyChanged
+    public partial class AmefConfigBinding: System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// These start as the prompt texts; Fill replaces all three only when every saved setting

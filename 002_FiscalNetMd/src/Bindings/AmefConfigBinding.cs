@@ -1,6 +1,6 @@
 namespace FiscalNetMd.Bindings
 {
-    public class AmefConfigBinding
+    public partial class AmefConfigBinding
     {
         /// <summary>
         /// Initialised inline so the settings object exists before the view binds to it.

@@ -13,7 +13,7 @@ namespace FiscalNetMd.Bindings
     /// <summary>
     /// Turns a licence status into the device id, status title and message shown to the user.
     /// </summary>
-    public class LicenseBinding
+    public class LicenseBinding : System.ComponentModel.INotifyPropertyChanged
     {
         LicenseInfo Info;
 
@@ -67,19 +67,19 @@ namespace FiscalNetMd.Bindings
             // value.
             switch (l.Status)
             {
-                case LicenceStatus.Trial:
+                case LicenceStatus.InTrial:
                     // Remaining days are formatted with group separators and no decimals, e.g.
                     // 1234 becomes "1,234" under an English culture.
                     text = AppResource.InTrial.Replace("{0}", l.ZileRamase.ToString("n0"));
                     Status = AppResource.TrialLicens;
                     IsLicense = true;
                     break;
-                case LicenceStatus.TrialExpirat:
+                case LicenceStatus.TrialExpired:
                     IsLicense = false;
                     text = AppResource.TrialExpired;
                     Status = AppResource.ExpiredLicense;
                     break;
-                case LicenceStatus.ValidaInAbonament:
+                case LicenceStatus.ValidLicenseInSubscription:
                     text = AppResource.ValidLicenseInSubscription.Replace("%ZILE%", l.ZileRamase.ToString("n0"));
                     Status = AppResource.ActiveLicense;
                     // Valid statuses move from the licensing page to the main page; any other
@@ -87,7 +87,7 @@ namespace FiscalNetMd.Bindings
                     if(Application.Current.MainPage.GetType()==typeof(LicensingPage))
                     Application.Current.MainPage =new MainPage();
                     break;
-                case LicenceStatus.ValidaInSubscriptionUnder10Days:
+                case LicenceStatus.ValidLicenseInSubscriptionUnder10Days:
                     Status = AppResource.ActiveLicense;
                     IsLicense = true;
                     text = AppResource.ValidLicenseInSubscriptionUnder10Days.Replace("%ZILE%", l.ZileRamase.ToString("n0"));
@@ -95,51 +95,51 @@ namespace FiscalNetMd.Bindings
                     if (Application.Current.MainPage.GetType() == typeof(LicensingPage))
                         Application.Current.MainPage = new MainPage();
                     break;
-                case LicenceStatus.ValidaFaraAbonament:
+                case LicenceStatus.ValidLicenseNoSubscription:
                     Status = AppResource.ActiveLicense;
                     text = AppResource.ValidLicenseNoSubscription;
                     if (Application.Current.MainPage.GetType() == typeof(LicensingPage))
                         Application.Current.MainPage = new MainPage();
                     break;
-                case LicenceStatus.ExpiratInAfaraDeAbonament:
+                case LicenceStatus.ValidLicenseOutOfSubscription:
                     Status = AppResource.ExpiredLicense;
                     IsLicense = false;
                     text = AppResource.ValidLicenseOutOfSubscription;
                     text += System.Environment.NewLine + l.InfoDistribuitor;
                     break;
 
-                case LicenceStatus.Invalida:
+                case LicenceStatus.InvalidLicense:
                     // Error statuses share one title, with the format argument left empty.
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.InvalidLicense;
                     break;
-                case LicenceStatus.InvalidaSchimbatIdEmailSauSoftware:
+                case LicenceStatus.InvalidLicenseChangedIdentifier:
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.InvalidLicenseChangedIdentifier;
                     text += System.Environment.NewLine + l.InfoDistribuitor;
                     break;
-                case LicenceStatus.InvalidaSchimbatCuiLaSomName:
+                case LicenceStatus.InvalidLicenseChangedFiscalCode:
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.InvalidLicenseChangedFiscalCode;
                     text += System.Environment.NewLine + l.InfoDistribuitor;
                     break;
-                case LicenceStatus.ExeceptieLaObtinereStatus:
+                case LicenceStatus.ErrorOnRetrievingLicense:
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.ErrorOnRetrievingLicense;
                     // Here the error notes are appended instead of the distributor info.
                     text += System.Environment.NewLine + l.ObservatiiEroare;
                     break;
-                case LicenceStatus.LicentaNuPermiteFolosireaAparatului:
+                case LicenceStatus.LockedDevice:
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.LockedDevice;
                     text += System.Environment.NewLine + l.InfoDistribuitor;
                     break;
-                case LicenceStatus.LicentaNuPermiteFolosinaCurenta:
+                case LicenceStatus.LockedAccount:
                     Status = string.Format(AppResource.Error, "");
                     IsLicense = false;
                     text = AppResource.LockedAccount;

@@ -135,11 +135,13 @@ namespace FiscalNetMd.PopUps
 
         private void Btn_Ok_Clicked(object sender, EventArgs e)
         {
+            Result = true;
             this.tcs.SetResult(true);
         }
 
         private void Btn_Cancel_Clicked(object sender, EventArgs e)
         {
+            Result = false;
             this.tcs.SetResult(true);
         }
 

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 
 namespace FiscalNetMd.PopUps
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConnectionPopup : ContentPage, INotifyPropertyChanged
     {
         // Properties
@@ -28,13 +27,6 @@ namespace FiscalNetMd.PopUps
                     OnPropertyChanged();
                 }
             }
-        }
-
-        public ConnectionPopup()
-        {
-            // Creates the named views declared in the XAML, so Close_Btn, busyindicator and the
-            // other fields are null until it returns.
-            InitializeComponent();
         }
         
     }

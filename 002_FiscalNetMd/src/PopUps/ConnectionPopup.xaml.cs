@@ -177,6 +177,7 @@ namespace FiscalNetMd.PopUps
 
         void Btn_Retry_Clicked(System.Object sender, System.EventArgs e)
         {
+            Error.IsVisible = false;
             Connect();
         }
 

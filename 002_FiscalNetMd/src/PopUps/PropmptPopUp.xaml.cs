@@ -62,11 +62,13 @@ namespace FiscalNetMd.PopUps {
         }
 
         void Btn_Ok_Clicked(System.Object sender, System.EventArgs e) {
-            // Both buttons complete the task with true.
+            // Both buttons complete the task with true; Result says which one it was.
+            Result = true;
             tcs.SetResult(true);
         }
 
         void Btn_Cancel_Clicked(System.Object sender, System.EventArgs e) {
+            Result = false;
             tcs.SetResult(true);
         }
     }

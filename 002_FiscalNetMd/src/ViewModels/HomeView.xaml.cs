@@ -5,7 +5,6 @@ using FiscalNetMd.Models;
 using FiscalNetMd.PopUps;
 using FiscalNetMd.Utils;
 using FiscalNetMd.Views;
-using Syncfusion.XForms.BusyIndicator;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -60,8 +59,8 @@ namespace FiscalNetMd.ViewModels
             }
 
             // For any other status the license panel is left as laid out in the XAML.
-            if (AppSettings.LicenseStatus == LicenceStatus.InTrial || AppSettings.LicenseStatus == LicenceStatus.Permanent
-                || AppSettings.LicenseStatus == LicenceStatus.InSubscription || AppSettings.LicenseStatus == LicenceStatus.Satutary)
+            if (AppSettings.LicenseStatus == LicenceStatus.InTrial || AppSettings.LicenseStatus == LicenceStatus.ValidLicenseNoSubscription
+                || AppSettings.LicenseStatus == LicenceStatus.ValidLicenseInSubscriptionUnder10Days || AppSettings.LicenseStatus == LicenceStatus.ValidLicenseInSubscription)
             {
                 if (AppSettings.IsInit)
                 {
@@ -95,7 +94,7 @@ namespace FiscalNetMd.ViewModels
                     // The "#" format turns 12 into "12" but turns 0 into an empty string.
                     LicenseLbl.Text = string.Format(Language.AppResource.InTrial, license.ZileRamase.ToString("#"));
                 }
-                else if (license.Status == LicenceStatus.InSubscription)
+                else if (license.Status == LicenceStatus.ValidLicenseInSubscriptionUnder10Days)
                 {
                     LicenseInfo.IsVisible = true;
                     // This resource uses a %ZILE% placeholder instead of a composite-format slot.
@@ -103,12 +102,12 @@ namespace FiscalNetMd.ViewModels
                     LicenseButton.IsVisible = false;
 
                 }
-                else if (license.Status == LicenceStatus.Permanent || license.Status == LicenceStatus.Satutary)
+                else if (license.Status == LicenceStatus.ValidLicenseNoSubscription || license.Status == LicenceStatus.ValidLicenseInSubscription)
                 {
                     LicenseInfo.IsVisible = false;
                     LicenseButton.IsVisible = false;
                 }
-                else if (license.Status == LicenceStatus.Expired)
+                else if (license.Status == LicenceStatus.TrialExpired)
                 {
                     // Clearing Active disables every operation tile through the IsEnabled binding.
                     Active = false;
@@ -144,6 +143,7 @@ namespace FiscalNetMd.ViewModels
 
         private async void ReportZ_Tapped(object sender, EventArgs e)
         {
+            if (Main != null) { Main.ShwoPopup(true); }
             await Task.Run(async () =>
             {
                  var result = new OperationResult(false, "", "");
@@ -169,6 +169,7 @@ namespace FiscalNetMd.ViewModels
             // popup closes.
             Navigation.PushModalAsync(promptPopup);
             await promptPopup.PageClosedTask;
+            await Application.Current.MainPage.Navigation.PopModalAsync(false);
             if (promptPopup.Result == true)
             {
                 if (Main != null) { Main.ShwoPopup(true); }
@@ -197,6 +198,7 @@ namespace FiscalNetMd.ViewModels
             promptPopup.Btn_CancelString = AppResource.Prompt_Cancel;
             Navigation.PushModalAsync(promptPopup);
             await promptPopup.PageClosedTask;
+            await Application.Current.MainPage.Navigation.PopModalAsync(false);
 
             if (promptPopup.Result == true)
             {

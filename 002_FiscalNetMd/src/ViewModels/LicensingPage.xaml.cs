@@ -1,7 +1,5 @@
 using FiscalNetMd.Bindings;
 using FiscalNetMd.CustomControls;
-using FiscalNetMd.Extensions;
-using FiscalNetMd.FiscalPrinter;
 using FiscalNetMd.Interfaces;
 using FiscalNetMd.Language;
 using FiscalNetMd.Models;
@@ -83,48 +81,48 @@ namespace FiscalNetMd.ViewModels
             AppSettings.LicenseStatus = Info.Status;
             switch (info.Status)
             {
-                case LicenceStatus.LICENTA_INEXISTENTA:
+                case LicenceStatus.InTrial:
                     Btn_Activate.IsVisible = true;
                     break;
-                case LicenceStatus.LICENTA_EXPIRATA:
+                case LicenceStatus.TrialExpired:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
-                case LicenceStatus.OK:
+                case LicenceStatus.ValidLicenseInSubscription:
                     Application.Current.MainPage = new MainPage();
                     Btn_Activate.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_SINCRONIZATA:
+                case LicenceStatus.ValidLicenseInSubscriptionUnder10Days:
                     Btn_Activate.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INVALIDA:
+                case LicenceStatus.ValidLicenseNoSubscription:
                     Application.Current.MainPage = new MainPage();
                     Btn_Activate.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INVALIDA_IMEI:
+                case LicenceStatus.ValidLicenseOutOfSubscription:
                     Btn_Activate.IsVisible = true;
                     break;
-                case LicenceStatus.LICENTA_INEXISTENTA_IMEI:
-                    Btn_Activate.IsVisible = true;
-                    Btn_Next.IsVisible = false;
-                    break;
-                case LicenceStatus.LICENTA_INVALIDA_CIF:
+                case LicenceStatus.InvalidLicense:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INEXISTENTA_OLD:
+                case LicenceStatus.InvalidLicenseChangedIdentifier:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INVALIDA_DATA_SERVER:
+                case LicenceStatus.InvalidLicenseChangedFiscalCode:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INVALIDA_CIF_RO:
+                case LicenceStatus.ErrorOnRetrievingLicense:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
-                case LicenceStatus.LICENTA_INEXISTENTA_IMEI_CIF:
+                case LicenceStatus.LockedDevice:
+                    Btn_Activate.IsVisible = true;
+                    Btn_Next.IsVisible = false;
+                    break;
+                case LicenceStatus.LockedAccount:
                     Btn_Activate.IsVisible = true;
                     Btn_Next.IsVisible = false;
                     break;
@@ -402,7 +400,7 @@ namespace FiscalNetMd.ViewModels
 
         private void Btn_NewAmef_Clicked(object sender, EventArgs e)
         {
-
+            FiscalCodePopup.IsVisible = true;
         }
     }
 }

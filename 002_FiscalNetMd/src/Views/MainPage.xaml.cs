@@ -2,7 +2,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FiscalNetMd.Bindings;
-using FiscalNetMd.Comunicaciones;
 using FiscalNetMd.PopUps;
 using FiscalNetMd.Utils;
 using Syncfusion.XForms.Graphics;
