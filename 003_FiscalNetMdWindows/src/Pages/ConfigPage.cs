@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using FiscalNetMd.Models;
+using FiscalNetMd.Utils;
 using FiscalNetMd.Windows.Popups;
 using FiscalNetMd.Windows.Utils;
 

@@ -33,7 +33,7 @@ namespace FiscalNetMd.Windows.Popups
             // PromptPopup
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = new System.Drawing.Size(306, 562);
             this.Controls.Add(this.Prompt);

@@ -30,7 +30,7 @@ namespace FiscalNetMd.Windows.Popups
             // SerialPopup
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = new System.Drawing.Size(322, 601);
             this.Controls.Add(this.comPortControl1);
