@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using FiscalNetMd.Interfaces;
 using FiscalNetMd.Services;
@@ -142,6 +143,25 @@ namespace FiscalNetMd.Tests.Core
             using (var reader = new StreamReader(zip.Entries.Single().Open()))
             {
                 Assert.Contains("Paine", reader.ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public async Task ReceiptApi_WithExpiredTrial_PrintsTheUnlicensedBanner()
+        {
+            var status = AppSettings.LicenseStatus;
+            AppSettings.LicenseStatus = AltaVo.Models.LicenceStatus.TrialExpired;
+            WebServices.WebService.StartApi();
+            try
+            {
+                string answer = await new WebClient().UploadStringTaskAsync("http://127.0.0.1:65400/api/Receipt", "[\"S^Paine^1250^1000^buc^1^1\",\"P^1^1250\"]");
+                Assert.Contains("\"ReceiptStatus\":true", answer);
+                Assert.Contains(device.ReceivedCommands(), c => c.StartsWith("7* APLICATIE NELICENTIATA *"));
+            }
+            finally
+            {
+                AppSettings.WebServer.Dispose();
+                AppSettings.LicenseStatus = status;
             }
         }
 
