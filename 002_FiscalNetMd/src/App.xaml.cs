@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using FiscalNetMd.Interfaces;
 using FiscalNetMd.Models;
 using FiscalNetMd.Utils;
@@ -13,7 +14,7 @@ namespace FiscalNetMd
     public partial class App : Application
     {
         /// <summary>
-        /// The resources merge Themes/MainTheme; the loading page stays until the start is done.
+        /// The resources merge Themes/MainTheme; the loading page starts the app and stays until the start is done.
         /// </summary>
         public App()
         {
@@ -22,10 +23,19 @@ namespace FiscalNetMd
         }
 
         /// <summary>
-        /// Folders, settings, receipt API, driver (only with brand, protocol and address saved), licence,
-        /// then the licensing page, which sends a valid licence on to the main page.
+        /// A loading page as main page starts the app again: at launch, and after an activation.
         /// </summary>
-        protected override async void OnStart()
+        protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(MainPage) && MainPage is LoadingPage) Start();
+        }
+
+        /// <summary>
+        /// Folders, settings, receipt API (already running from an earlier start), driver (only with brand, protocol
+        /// and address saved), licence, then the licensing page, which sends a valid licence on to the main page.
+        /// </summary>
+        private async void Start()
         {
             try
             {

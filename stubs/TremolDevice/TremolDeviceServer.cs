@@ -1,5 +1,5 @@
 // Stand-in for the Tremol fiscal printer (a device that cannot be had here).
-// A TCP server on 127.0.0.1 that answers the driver as /work/shared/device-protocol.md §5 specifies.
+// A TCP server on 127.0.0.1 that answers the driver's frames.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

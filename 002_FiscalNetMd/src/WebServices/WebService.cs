@@ -7,11 +7,12 @@ namespace FiscalNetMd.WebServices
     public class WebService
     {
         /// <summary>
-        /// Starts the receipt API with ReceiptController on url and keeps it in AppSettings.WebServer;
+        /// Starts the receipt API with ReceiptController on url and keeps it in AppSettings.WebServer (once: a running one stays);
         /// each front end calls it from IDeviceInfo.StartApi.
         /// </summary>
         public static void StartApi(string url = "http://127.0.0.1:65400/")
         {
+            if (AppSettings.WebServer != null) return;
             var server = new WebServer(url, RoutingStrategy.Regex);
             server.RegisterModule(new WebApiModule());
             server.Module<WebApiModule>().RegisterController<ReceiptController>();

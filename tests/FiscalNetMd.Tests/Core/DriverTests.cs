@@ -161,6 +161,7 @@ namespace FiscalNetMd.Tests.Core
             finally
             {
                 AppSettings.WebServer.Dispose();
+                AppSettings.WebServer = null;
                 AppSettings.LicenseStatus = status;
             }
         }

@@ -63,15 +63,18 @@ namespace FiscalNetMd.Tests.Core
         public async Task EndedTrial_IsExpired()
         {
             await Verifica("ZK000001-1021", "");
-            // The licence file is rewritten with a trial that ended yesterday, through the library's own cipher.
+            EndTrial(Path.Combine(folder, "MelvavelApp.xml"));
+            Assert.Equal(LicenceStatus.TrialExpired, await Verifica("ZK000001-1021", ""));
+        }
+
+        /// <summary>Rewrites the licence file with a trial that ended yesterday, through the library's own cipher.</summary>
+        internal static void EndTrial(string file)
+        {
             var crypto = Activator.CreateInstance(typeof(MelvavelLicenta).Assembly.GetType("AltaVo.Security.Crypto"));
             MethodInfo decrypt = crypto.GetType().GetMethod("Decrypt"), encrypt = crypto.GetType().GetMethod("Encrypt");
-            string file = Path.Combine(folder, "MelvavelApp.xml");
             var info = JsonConvert.DeserializeObject<LicenceInfo>((string)decrypt.Invoke(crypto, new object[] { File.ReadAllText(file) }));
             info.TrialEnd = DateTime.Now.AddDays(-1);
             File.WriteAllText(file, (string)encrypt.Invoke(crypto, new object[] { JsonConvert.SerializeObject(info) }));
-
-            Assert.Equal(LicenceStatus.TrialExpired, await Verifica("ZK000001-1021", ""));
         }
 
         [Fact]

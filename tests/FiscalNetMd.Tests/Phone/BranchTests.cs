@@ -38,7 +38,6 @@ namespace FiscalNetMd.Tests.Phone
         public async Task EachLicenceStatus_HasItsTextAndButtons(LicenceStatus status, string title, string message, bool activate, bool next, bool toMainPage)
         {
             var app = await Start();
-            app.MainPage = new LoadingPage();
             var info = new LicenseInfo { Status = status, ZileRamase = 5, InfoDistribuitor = "Distribuitor", ObservatiiEroare = "Observatie" };
             var page = new LicensingPage(info, NextVisible: true, UpdateVisible: true);
             var licence = (LicenseBinding)page.BindingContext;

@@ -40,6 +40,21 @@ namespace FiscalNetMd.Tests.Phone
         }
 
         [Fact]
+        public async Task LoadingPage_AfterActivation_StartsAgain_ReadsTheLicenceAnew_KeepsTheReceiptApi()
+        {
+            var app = await Start();
+            var first = app.MainPage;
+            var server = AppSettings.WebServer;
+            Core.SettingsAndLicenceTests.EndTrial(Path.Combine(AppSettings.MainFolder, "MelvavelApp.xml"));
+            app.MainPage = new LoadingPage();
+            await Until(() => app.MainPage is LicensingPage && app.MainPage != first);
+            Assert.Equal(LicenceStatus.TrialExpired, AppSettings.LicenseStatus);
+            Assert.Contains(AppResource.ExpiredLicense, Texts(app.MainPage));
+            Assert.False(Named<Button>(app.MainPage, "Btn_Next").IsVisible);
+            Assert.Same(server, AppSettings.WebServer);
+        }
+
+        [Fact]
         public async Task Next_OpensMainPageWithHome()
         {
             var app = await Start();

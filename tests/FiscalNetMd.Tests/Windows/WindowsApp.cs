@@ -29,6 +29,7 @@ namespace FiscalNetMd.Tests.Windows
         public WindowsApp()
         {
             AppSettings.WebServer?.Dispose();
+            AppSettings.WebServer = null;
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Folder);
             AppSettings.BrandEchipament = AppSettings.ProtocolComunicare = AppSettings.AdresaEchipament = AppSettings.SerialEchipament = "";
