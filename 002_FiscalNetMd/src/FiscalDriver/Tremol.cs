@@ -289,13 +289,13 @@ namespace FiscalNetMd.FiscalDriver
 
                                                 // Inside a storno receipt, sale prices are sent
                                                 // negated.
-                                                this.SellPLUwithSpecifiedVATfromDep(itemNameFullWithUM, optionVat, storno ? -receiptLine.Price : receiptLine.Price, receiptLine.Quantity, discVal, discount_in_percent, null, null, receiptLine.DepPoz, "", "");
+                                                await this.SellPLUwithSpecifiedVATfromDep(itemNameFullWithUM, optionVat, storno ? -receiptLine.Price : receiptLine.Price, receiptLine.Quantity, discVal, discount_in_percent, null, null, receiptLine.DepPoz, "", "");
                                             }
                                             if (receiptLine.RType == "Void" || receiptLine.RType == "Return")
                                             {
                                                 // Void and Return lines are always sent with a
                                                 // negated price, whatever kind of receipt is open.
-                                                this.SellPLUwithSpecifiedVATfromDep(itemNameFullWithUM, optionVat, -receiptLine.Price, receiptLine.Quantity, discVal, discount_in_percent, null, null, receiptLine.DepPoz, "", "");
+                                                await this.SellPLUwithSpecifiedVATfromDep(itemNameFullWithUM, optionVat, -receiptLine.Price, receiptLine.Quantity, discVal, discount_in_percent, null, null, receiptLine.DepPoz, "", "");
                                             }
                                             
                                         }
@@ -317,7 +317,11 @@ namespace FiscalNetMd.FiscalDriver
                                         try
                                         {
                                             string item1 = receiptLine.Article;
-                                            PrintText(item1);
+                                            OperationResult resultLineText = await PrintText(item1);
+                                            if (!resultLineText.Succeded)
+                                            {
+                                                throw new Exception(resultLineText.ResultInfo);
+                                            }
 
                                         }
                                         catch (Exception e)
@@ -342,7 +346,7 @@ namespace FiscalNetMd.FiscalDriver
                                             // In this path the barcode length is sent as the data
                                             // length minus one. The non-fiscal path sends the full
                                             // length.
-                                            PrintBarcode(barcodeType, (barcodeData.Length - 1), barcodeData);
+                                            await PrintBarcode(barcodeType, (barcodeData.Length - 1), barcodeData);
                                         }
                                         catch (Exception e)
                                         {
@@ -500,7 +504,7 @@ namespace FiscalNetMd.FiscalDriver
                                                     // still due.
                                                     if (paymentLine.Amount == 0)
                                                     {
-                                                        CloseFiscalReceiptExactSum(paymentCommand);
+                                                        await CloseFiscalReceiptExactSum(paymentCommand);
                                                         sumaRamasa = 0;
                                                         continue;
                                                     }
@@ -606,7 +610,7 @@ namespace FiscalNetMd.FiscalDriver
                                                 paymentType = paymentCommand;
                                                 if (paymentLine.Amount == 0)
                                                 {
-                                                    CloseFiscalReceiptExactSum(paymentType);
+                                                    await CloseFiscalReceiptExactSum(paymentType);
                                                     sumaRamasa = 0;
                                                     continue;
                                                 }
@@ -615,7 +619,7 @@ namespace FiscalNetMd.FiscalDriver
                                                     // Cash is sent at its full amount with no cap, so
                                                     // any amount above the remaining sum stays with the
                                                     // device to handle.
-                                                    this.SendCommand(true, "5" + paymentCommand + ";0;" + paymentLine.Amount.ToString("0.00").Replace(",", ".") + ";1");
+                                                    await this.SendCommand(true, "5" + paymentCommand + ";0;" + paymentLine.Amount.ToString("0.00").Replace(",", ".") + ";1");
                                                     if (paymentLine.Amount <= sumaRamasa)
                                                     {
                                                         sumaRamasa = sumaRamasa - paymentLine.Amount;
@@ -694,7 +698,7 @@ namespace FiscalNetMd.FiscalDriver
                                                     paymentType = paymentCommand;
                                                     if (paymentLine.Amount == 0)
                                                     {
-                                                        CloseFiscalReceiptExactSum(paymentCommand);
+                                                        await CloseFiscalReceiptExactSum(paymentCommand);
                                                         sumaRamasa = 0;
                                                         continue;
                                                     }
@@ -793,13 +797,13 @@ namespace FiscalNetMd.FiscalDriver
                                                 paymentType = paymentCommand;
                                                 if (paymentLine.Amount == 0)
                                                 {
-                                                    CloseFiscalReceiptExactSum(paymentType);
+                                                    await CloseFiscalReceiptExactSum(paymentType);
                                                     sumaRamasa = 0;
                                                     continue;
                                                 }
                                                 else
                                                 {
-                                                    this.SendCommand(true, "5" + paymentCommand + ";0;" + paymentLine.Amount.ToString("0.00").Replace(",", ".") + ";1");
+                                                    await this.SendCommand(true, "5" + paymentCommand + ";0;" + paymentLine.Amount.ToString("0.00").Replace(",", ".") + ";1");
                                                     if (paymentLine.Amount <= sumaRamasa)
                                                     {
                                                         sumaRamasa = sumaRamasa - paymentLine.Amount;
@@ -859,7 +863,11 @@ namespace FiscalNetMd.FiscalDriver
                             if (inchideBon)
                             {
                                 Console.WriteLine("PasA");
-                                CloseFiscalReceipt();
+                                OperationResult inchidere = await CloseFiscalReceipt();
+                                if (!inchidere.Succeded)
+                                {
+                                    throw new Exception(inchidere.ResultInfo);
+                                }
                                 Console.WriteLine("PasB");
                                 // A short pause after closing, followed by the two-second wait in
                                 // ReadLastAndTotalReceiptNum, gives the device time before the
@@ -888,7 +896,7 @@ namespace FiscalNetMd.FiscalDriver
                     {
                         // After a failure the receipt is closed anyway, so the device is not left
                         // holding an open receipt.
-                        this.CloseFiscalReceipt();
+                        await this.CloseFiscalReceipt();
                         Console.WriteLine("Pas3");
                     }
                 }
@@ -974,8 +982,8 @@ namespace FiscalNetMd.FiscalDriver
             , 2, MidpointRounding.AwayFromZero);
             var valoareBonFinal = totalValue - subTotalValue;
             var sumaIncasari = rec.ReceiptPayments.Sum(x => x.Amount);
-            // When the only payment has PaymentType "2", the receipt fails if that payment is
-            // larger than the total, and also if it is short by no more than the tolerance.
+            // When the only payment has PaymentType "2", it must match the total: the receipt fails
+            // if that payment is larger, and also if it is short by no more than the tolerance.
             if((rec.ReceiptPayments.FirstOrDefault(x=>x.PaymentType == "2") != null) && (rec.ReceiptPayments.Count == 1))
             {
                 if(sumaIncasari > valoareBonFinal)
@@ -985,7 +993,7 @@ namespace FiscalNetMd.FiscalDriver
                 }
                 else
                 {
-                    if((valoareBonFinal-sumaIncasari) <= AppSettings.DiferentaInchidereBon)
+                    if((valoareBonFinal-sumaIncasari) > 0 && (valoareBonFinal-sumaIncasari) <= AppSettings.DiferentaInchidereBon)
                     {
                         resultOperation.Succeded = false;
                         return resultOperation;
@@ -1081,7 +1089,7 @@ namespace FiscalNetMd.FiscalDriver
                                         string barcodeType = receiptLine.StrR1;
                                         string barcodeDataType = receiptLine.StrR2;
                                         string barcodeData = receiptLine.Article;
-                                        PrintBarcode(barcodeType, barcodeData.Length, barcodeData);
+                                        await PrintBarcode(barcodeType, barcodeData.Length, barcodeData);
                                     }
                                 }
                                 pozCurenta++;
@@ -1089,7 +1097,7 @@ namespace FiscalNetMd.FiscalDriver
                         }
                         if (operationResult.Succeded)
                         {
-                            CloseNonFiscal();
+                            await CloseNonFiscal();
                         }
                     }
                 }
@@ -1179,11 +1187,11 @@ namespace FiscalNetMd.FiscalDriver
 
             if (type == 11)
             {
-                SendCommandGetArray("x" + z1 + ";" + z2);
+                await SendCommandGetArray("x" + z1 + ";" + z2);
             }
             if (type == 12)
             {
-                SendCommandGetArray("y" + z1 + ";" + z2);
+                await SendCommandGetArray("y" + z1 + ";" + z2);
             }
             if (type == 13)
             {
@@ -1206,7 +1214,7 @@ namespace FiscalNetMd.FiscalDriver
             }
             if (type == 211)
             {
-                SendCommandGetArray("|J1;Z;" + z1 + ";" + z2);
+                await SendCommandGetArray("|J1;Z;" + z1 + ";" + z2);
             }
             if (type == 221)
             {
@@ -1216,7 +1224,7 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     File.Delete(AppSettings.MainFolder + "/Export/JE/Raport_JE_Perioada " + deLa.ToString("dd.MM.yyyy") + " - " + panaLa.ToString("dd.MM.yyyy") + ".txt");
                 }
-                SendCommandGetArray("|J0;Z;" + z1 + ";" + z2 + ";4");
+                await SendCommandGetArray("|J0;Z;" + z1 + ";" + z2 + ";4");
                 List<byte> list = new List<byte>();
                 // The journal stream has no length header. Reading stops at the first failed read,
                 // for example a timeout.
@@ -1463,9 +1471,14 @@ namespace FiscalNetMd.FiscalDriver
         public async Task<OperationResult> XReport()
         {
             OperationResult resultOperation = new OperationResult(true, "", "", null);
-            // The X report is sent without waiting. resultOperation is never changed here, so this
-            // always returns success.
-            ReportDaily(false, false);
+            try
+            {
+                await ReportDaily(false, false);
+            }
+            catch (Exception e)
+            {
+                resultOperation = new OperationResult(false, e.Message, "", null);
+            }
             if (!resultOperation.Succeded)
             {
                 if (resultOperation.ResultInfo == "Eroare conectare")
@@ -1500,7 +1513,14 @@ namespace FiscalNetMd.FiscalDriver
             OperationResult resultOperation = new OperationResult(true, "", "", null);
             // Z is the closing daily report. The extended flag selects character 127 instead of
             // '|' as the command prefix.
-            ReportDaily(true, false);
+            try
+            {
+                await ReportDaily(true, false);
+            }
+            catch (Exception e)
+            {
+                resultOperation = new OperationResult(false, e.Message, "", null);
+            }
             if (!resultOperation.Succeded)
             {
                 if (resultOperation.ResultInfo == "Eroare conectare")
@@ -1623,8 +1643,8 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (GException0 e)
             {
-                // Only the "24 hours without daily report" error is turned into a failed result
-                // (ERR102). Any other device error is absorbed and the call reports success.
+                // The "24 hours without daily report" error fails with ERR102; any other device
+                // error fails with its own message.
                 if (e.Message.Contains("FP: 24 hours without daily report;"))
                 {
                     resultOperation.MelvavelErrors.Add(CommonMelvavelErrors.Depasire24hZ);
@@ -1634,6 +1654,7 @@ namespace FiscalNetMd.FiscalDriver
                     resultOperation.ResultInfo = e.Message;
                     return resultOperation;
                 }
+                return new OperationResult(false, e.Message, "", null);
             }
             await WaitSlowCommand();
             return resultOperation;
@@ -1658,6 +1679,7 @@ namespace FiscalNetMd.FiscalDriver
                     resultOperation.ResultInfo = e.Message;
                     return resultOperation;
                 }
+                return new OperationResult(false, e.Message, "", null);
             }
             await WaitSlowCommand();
             return resultOperation;
@@ -1683,25 +1705,27 @@ namespace FiscalNetMd.FiscalDriver
                     resultOperation.ResultInfo = e.Message;
                     return resultOperation;
                 }
+                return new OperationResult(false, e.Message, "", null);
             }
             await WaitSlowCommand();
             return resultOperation;
 
         }
-        public async void CloseFiscalReceipt()
+        public async Task<OperationResult> CloseFiscalReceipt()
         {
             try
             {
-                SendCommandGetString("8");
+                await SendCommand(true, "8");
                 await Task.Delay(200);
             }
             catch(Exception e)
             {
-
+                return new OperationResult(false, e.Message, "", null);
             }
+            return new OperationResult(true, "", "", null);
         }
 
-        public async void CloseFiscalReceiptExactSum(string PaymentType)
+        public async Task CloseFiscalReceiptExactSum(string PaymentType)
         {
             // An empty amount field ("\"") asks the device to pay the exact remaining sum in the
             // given payment type.
@@ -1845,7 +1869,7 @@ namespace FiscalNetMd.FiscalDriver
             this.last_response_raw = null;
             // A ping always runs before the write, so a device that does not answer raises an
             // error before any command bytes are sent.
-            this.Ping(5, GEnum0.const_10, 10, true);
+            await this.Ping(5, GEnum0.const_10, 10, true);
             try
             {
                 // Stale input is discarded so that leftover bytes cannot be taken as the start of
@@ -2301,7 +2325,7 @@ namespace FiscalNetMd.FiscalDriver
             {
                 try
                 {
-                    this.WaitIfBusy(20000, true);
+                    await this.WaitIfBusy(20000, true);
                 }
                 catch (Exception)
                 {
@@ -2339,9 +2363,9 @@ namespace FiscalNetMd.FiscalDriver
             // outcome counts as not busy.
             return (await this.Ping(5, GEnum0.const_10, this.ping_retries, false) == GEnum0.const_10);
         }
-        public void ReportDaily(bool zero, bool extended)
+        public async Task ReportDaily(bool zero, bool extended)
         {
-            this.SendCommand(true, "{0}{1}", new object[] { extended ? '\u007F' : '|', zero ? 'Z' : 'X' });
+            await this.SendCommand(true, "{0}{1}", new object[] { extended ? '\u007F' : '|', zero ? 'Z' : 'X' });
         }
 
         private string ToUnicode(byte[] data)
@@ -2524,7 +2548,7 @@ namespace FiscalNetMd.FiscalDriver
             return result;
         }
 
-        private void PrintBarcode(string CodeType, int Lenght, string Data)
+        private async Task PrintBarcode(string CodeType, int Lenght, string Data)
         {
             string PrintType = "D";
             switch (CodeType)
@@ -2554,7 +2578,7 @@ namespace FiscalNetMd.FiscalDriver
                 throw new GException0(0x106);
             }
             object[] arg = new object[] { 'Q', PrintType, Lenght, tmp3 };
-            this.SendCommand(true, "{0}P;{1};{2};{3}", arg);
+            await this.SendCommand(true, "{0}P;{1};{2};{3}", arg);
         }
 
         public async void PrintText(string text, GEnum2 align)
@@ -2595,7 +2619,7 @@ namespace FiscalNetMd.FiscalDriver
             return resultOperation;
         }
 
-        private async void SellPLUwithSpecifiedVATfromDep(string NamePLU, string OptionVATClass, decimal Price, decimal Quantity, decimal DiscAddP, bool discount_in_percent, string DiscNamed, string Category, int DeptP, string Val1, string Val2)
+        private async Task SellPLUwithSpecifiedVATfromDep(string NamePLU, string OptionVATClass, decimal Price, decimal Quantity, decimal DiscAddP, bool discount_in_percent, string DiscNamed, string Category, int DeptP, string Val1, string Val2)
         {
             try
             {
@@ -2631,9 +2655,9 @@ namespace FiscalNetMd.FiscalDriver
                 await this.SendCommand(true, command);
                 await WaitSlowCommand();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -2666,7 +2690,7 @@ namespace FiscalNetMd.FiscalDriver
                 CheckOperatorNumber(opNum);
                 // The last argument is sent as "1". The fiscal receipt path sends '0' in the
                 // matching position.
-                this.SendCommand(true, ".{0};{1};{2};{3}", opNum, fix_len(password, 4), "0", "1");
+                await this.SendCommand(true, ".{0};{1};{2};{3}", opNum, fix_len(password, 4), "0", "1");
                 await WaitSlowCommand();
             }
             catch (Exception e)
@@ -2681,7 +2705,7 @@ namespace FiscalNetMd.FiscalDriver
             var result = new OperationResult(true, "", "", null);
             try
             {
-                this.SendCommandGetArray("{0}", '/');
+                await this.SendCommandGetArray("{0}", '/');
             }
             catch (Exception e)
             {

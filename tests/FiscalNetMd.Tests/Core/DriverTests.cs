@@ -72,6 +72,23 @@ namespace FiscalNetMd.Tests.Core
             Assert.Contains("FP: out of paper;", result.ResultInfo);
         }
 
+        [Theory]
+        [InlineData("0:10", 0)]
+        [InlineData("1Paine:10", 1)]
+        [InlineData("7Multumim:10", 2)]
+        [InlineData("QP:10", 3)]
+        [InlineData("51;0;\":10", 4)]
+        [InlineData("50;0;25:10", 5)]
+        [InlineData("8:10", 0)]
+        public async Task PrintBon_CommandRefusedByDevice_FailsAtThatLine(string rule, int errorLine)
+        {
+            device.FailRules.Add(rule);
+            var result = await Print(Selector.Driver(), "S^Paine^1250^2000^buc^1^1", "TL^Multumim^B^C", "CB^1^123456789012", "P^2^0", "P^1^2500");
+            Assert.False(result.Succeded);
+            Assert.Equal(errorLine, result.ErrorLine);
+            Assert.Contains("FP: out of paper;", result.ResultInfo);
+        }
+
         [Fact]
         public async Task PrintBon_WithoutDailyReportFor24Hours_ReportsDepasire24hZ()
         {
@@ -96,6 +113,9 @@ namespace FiscalNetMd.Tests.Core
             Assert.True(await Accepted("S^A^1000^1000^buc^1^1", "ST^", "DV^200", "P^2^800"));
             Assert.True(await Accepted("S^A^1000^1000^buc^1^1", "P^1^960"));
             Assert.False(await Accepted("S^A^1000^1000^buc^1^1", "MV^200", "P^2^1100"));
+            driver.Receipt = AppMethods.GetBonFromTxt(new List<string> { "S^A^1000^1000^buc^1^1", "P^2^1000" });
+            driver.Receipt.ReceiptPayments[0].PaymentType = "2";
+            Assert.True((await driver.CheckReceiptValue(driver.Receipt)).Succeded);
             Assert.Empty(device.ReceivedCommands());
         }
 
@@ -115,6 +135,15 @@ namespace FiscalNetMd.Tests.Core
         }
 
         [Fact]
+        public async Task Reports_RefusedByDevice_Fail()
+        {
+            device.FailRules.Add("|:10");
+            var driver = Selector.Driver();
+            Assert.False((await driver.XReport()).Succeded);
+            Assert.False((await driver.ZReport()).Succeded);
+        }
+
+        [Fact]
         public async Task PrintBonNefiscal_PrintsTextLinesBetweenOpenAndClose()
         {
             var driver = Selector.Driver();
@@ -125,6 +154,17 @@ namespace FiscalNetMd.Tests.Core
             Assert.Equal(".1;0   ;0;1", sent[0]);
             Assert.StartsWith("7Multumim", sent[1]);
             Assert.Equal("/", sent.Last());
+        }
+
+        [Fact]
+        public async Task PrintBonNefiscal_OpenRefused_PrintsNoText()
+        {
+            device.FailRules.Add(".1:10");
+            var driver = Selector.Driver();
+            driver.Receipt = AppMethods.GetBonFromTxt(new List<string> { "TL^Multumim^B^C" });
+            var result = await driver.PrintBonNefiscal();
+            Assert.False(result.Succeded);
+            Assert.DoesNotContain(device.ReceivedCommands(), c => c.StartsWith("7"));
         }
 
         [Fact]
