@@ -64,7 +64,11 @@ namespace FiscalNetMd.WebServices
                         }
                     }
                 }
-                catch (Exception ex) { }
+                catch (Exception ex)
+                {
+                    AppSettings.Logs.Add(new LogModel(Color.Red, ex.Message, DateTime.Now, ReceitList));
+                    return await InternalServerError(ex, HttpStatusCode.InternalServerError);
+                }
                 if (result.Succeded == true)
                 {
                     return await Ok(ResponseString, "application/json");
@@ -129,7 +133,11 @@ namespace FiscalNetMd.WebServices
                         }
                     }
                 }
-                catch (Exception ex) { }
+                catch (Exception ex)
+                {
+                    AppSettings.Logs.Add(new LogModel(Color.Red, ex.Message, DateTime.Now, ReceitList));
+                    return await InternalServerError(ex, HttpStatusCode.InternalServerError);
+                }
                 if (result.Succeded == true)
                 {
                     return await Ok(ResponseString, "application/json");

@@ -207,6 +207,26 @@ namespace FiscalNetMd.Tests.Core
         }
 
         [Fact]
+        public async Task ReceiptApi_UnreadableRequest_AnswersErrorAndLogsIt()
+        {
+            WebServices.WebService.StartApi();
+            try
+            {
+                int logs = AppSettings.Logs.Count;
+                var get = await Assert.ThrowsAsync<WebException>(() => new WebClient().DownloadStringTaskAsync("http://127.0.0.1:65400/api/Receipt/nu-este-json"));
+                var post = await Assert.ThrowsAsync<WebException>(() => new WebClient().UploadStringTaskAsync("http://127.0.0.1:65400/api/Receipt", "nu este json"));
+                Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)get.Response).StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)post.Response).StatusCode);
+                Assert.Equal(logs + 2, AppSettings.Logs.Count);
+            }
+            finally
+            {
+                AppSettings.WebServer.Dispose();
+                AppSettings.WebServer = null;
+            }
+        }
+
+        [Fact]
         public async Task NoDeviceListening_DriverFailsCleanly()
         {
             device.Stop();
