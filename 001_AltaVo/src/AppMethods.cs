@@ -22,6 +22,7 @@ namespace AltaVo
                 errorInfo.DeviceIdentif = AppSettings.Identificator;
                 errorInfo.ErrorDate = DateTime.Now;
                 errorInfo.ErrorLevel = 3;
+                errorInfo.ErrorInfo = error;
                 errorInfo.ErrorMsg = xcp.Message;
                 errorInfo.ErrorType = xcp.GetType().Name;
                 errorInfo.ErrorSource = xcp.StackTrace;
