@@ -1122,9 +1122,9 @@ namespace FiscalNetMd.FiscalDriver
             {
                 await SendCommand(true, "9");
             }
-            catch (GException0 e)
+            catch (Exception e)
             {
-
+                fz = new OperationResult(false, e.Message, "", null);
             }
             return fz;
         }
@@ -1135,7 +1135,14 @@ namespace FiscalNetMd.FiscalDriver
 
             // Cash in and cash out share one command. Only the sign of the amount tells them
             // apart, so cash out is sent with a leading '-'.
-            await SendCommandGetString(";1;0   ;0;" + amount.ToString("0.00").Replace(",", "."));
+            try
+            {
+                await SendCommand(true, ";1;0   ;0;" + amount.ToString("0.00").Replace(",", "."));
+            }
+            catch (Exception e)
+            {
+                fz = new OperationResult(false, e.Message, "", null);
+            }
 
             return fz;
         }
@@ -1144,7 +1151,14 @@ namespace FiscalNetMd.FiscalDriver
         {
             OperationResult fz = new OperationResult(true, "", "", null);
 
-            await SendCommandGetString(";1;0   ;0;-" + amount.ToString("0.00").Replace(",", "."));
+            try
+            {
+                await SendCommand(true, ";1;0   ;0;-" + amount.ToString("0.00").Replace(",", "."));
+            }
+            catch (Exception e)
+            {
+                fz = new OperationResult(false, e.Message, "", null);
+            }
 
             return fz;
         }
@@ -1153,7 +1167,14 @@ namespace FiscalNetMd.FiscalDriver
         {
             OperationResult fz = new OperationResult(true, "", "", null);
 
-            await SendCommandGetArray("{0}", '*');
+            try
+            {
+                await SendCommand(true, "{0}", '*');
+            }
+            catch (Exception e)
+            {
+                fz = new OperationResult(false, e.Message, "", null);
+            }
 
             return fz;
         }
@@ -1165,9 +1186,9 @@ namespace FiscalNetMd.FiscalDriver
             {
                 await SendCommand(true, "8");
             }
-            catch (GException0 e)
+            catch (Exception e)
             {
-
+                fz = new OperationResult(false, e.Message, "", null);
             }
             return fz;
         }

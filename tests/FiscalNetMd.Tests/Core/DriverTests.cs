@@ -135,12 +135,17 @@ namespace FiscalNetMd.Tests.Core
         }
 
         [Fact]
-        public async Task Reports_RefusedByDevice_Fail()
+        public async Task Operations_RefusedByDevice_Fail()
         {
-            device.FailRules.Add("|:10");
+            device.FailRules.Add("*any:10");
             var driver = Selector.Driver();
             Assert.False((await driver.XReport()).Succeded);
             Assert.False((await driver.ZReport()).Succeded);
+            Assert.False((await driver.CashIn(12.5m)).Succeded);
+            Assert.False((await driver.CashOut(2m)).Succeded);
+            Assert.False((await driver.AnulareBon()).Succeded);
+            Assert.False((await driver.InchidereBon()).Succeded);
+            Assert.False((await driver.DeschideSertar()).Succeded);
         }
 
         [Fact]
