@@ -135,12 +135,18 @@ namespace FiscalNetMd.PopUps
 
         private void Btn_Ok_Clicked(object sender, EventArgs e)
         {
+            if (this.tcs.Task.IsCompleted)
+                return;
+
             Result = true;
             this.tcs.SetResult(true);
         }
 
         private void Btn_Cancel_Clicked(object sender, EventArgs e)
         {
+            if (this.tcs.Task.IsCompleted)
+                return;
+
             Result = false;
             this.tcs.SetResult(true);
         }

@@ -62,12 +62,15 @@ namespace FiscalNetMd.PopUps {
         }
 
         void Btn_Ok_Clicked(System.Object sender, System.EventArgs e) {
-            // Both buttons complete the task with true; Result says which one it was.
+            // Both buttons complete the task with true; Result says which one it was. Only the
+            // first tap counts; a tap before the page is gone changes nothing.
+            if (tcs.Task.IsCompleted) return;
             Result = true;
             tcs.SetResult(true);
         }
 
         void Btn_Cancel_Clicked(System.Object sender, System.EventArgs e) {
+            if (tcs.Task.IsCompleted) return;
             Result = false;
             tcs.SetResult(true);
         }

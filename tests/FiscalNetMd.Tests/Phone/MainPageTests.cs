@@ -154,6 +154,24 @@ namespace FiscalNetMd.Tests.Phone
         }
 
         [Fact]
+        public async Task CashPrompt_OkTappedTwiceThenCancel_SendsTheAmountOnce()
+        {
+            using (var device = Device())
+            {
+                var app = await StartMain(true);
+                Handler(Shown(app), "CashIn_Tapped");
+                var prompt = await Modal<PropmptPopUp>(app);
+                Named<TextEdit>(prompt, "ValueEntry").Text = "50";
+                Click(prompt, "Btn_Ok");
+                Click(prompt, "Btn_Ok");
+                Click(prompt, "Btn_Cancel");
+                await Until(() => device.ReceivedCommands().Contains(";1;0   ;0;50.00"));
+                await NoModal(app);
+                Assert.Single(device.ReceivedCommands(), ";1;0   ;0;50.00");
+            }
+        }
+
+        [Fact]
         public async Task XmlExport_OfLastMonth_WritesTheZipInExport()
         {
             using (Device())
