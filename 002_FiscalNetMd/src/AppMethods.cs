@@ -374,10 +374,11 @@ namespace FiscalNetMd
                 using (HttpClient client = new HttpClient())
                 {
                     HttpResponseMessage response = await client.GetAsync(Url);
+                    // An error status (404, 500 ...) throws here, so an error page is never saved
+                    // and the method returns false.
+                    response.EnsureSuccessStatusCode();
                     string result = await response.Content.ReadAsStringAsync();
-                    // Only this byte array reaches the disk. The body is written as received,
-                    // whatever the HTTP status, so an error page is saved too and the method still
-                    // returns true.
+                    // Only this byte array reaches the disk, written as received.
                     byte[] xmlByteArray = await response.Content.ReadAsByteArrayAsync();
                     Stream content = await response.Content.ReadAsStreamAsync();
                     // Overwrites any earlier file of the same name in the Update folder. Any

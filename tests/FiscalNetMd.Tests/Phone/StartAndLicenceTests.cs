@@ -126,6 +126,29 @@ namespace FiscalNetMd.Tests.Phone
         }
 
         [Fact]
+        public async Task Download_AnsweredWithAnErrorStatus_SavesNothing_ReportsFailure()
+        {
+            await Start();
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            using (var server = new System.Net.HttpListener())
+            {
+                server.Prefixes.Add(url);
+                server.Start();
+                var answered = server.GetContextAsync().ContinueWith(c =>
+                {
+                    c.Result.Response.StatusCode = 404;
+                    c.Result.Response.Close(System.Text.Encoding.ASCII.GetBytes("Not Found"), false);
+                });
+                Assert.False(await AppMethods.DownloadAsync(url + "FiscalNet.apk.pki", "FiscalNet.apk.pki"));
+                await answered;
+            }
+            Assert.Empty(Directory.GetFiles(AppSettings.UpdateFolder));
+        }
+
+        [Fact]
         public async Task ReceiptApi_Answers_WithTheDriverBuiltFromSavedSettings()
         {
             using (var device = Device())
