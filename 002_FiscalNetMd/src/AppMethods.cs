@@ -342,19 +342,17 @@ namespace FiscalNetMd
         public static async Task<PackageInfo> CheckUpdateStandalone()
         {
             PackageInfo PInfo = null;
-            // This path is built with no separator after MainFolder, while DownloadAsync writes to
-            // MainFolder + "/Update/". The two only meet when MainFolder already ends with a
-            // slash.
-            if (File.Exists(AppSettings.MainFolder + "Update/com.fendedex.fiscalnet.apk"))
+            // The same path as DownloadAsync writes to: MainFolder + "/Update/".
+            if (File.Exists(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk"))
             {
-                File.Delete(AppSettings.MainFolder + "Update/com.fendedex.fiscalnet.apk");
+                File.Delete(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk");
             }
             bool response = await DownloadAsync("https://updates.example/app/FiscalNet/" + AppSettings.DownloadUrlExtension + "/com.fendedex.fiscalnet.apk.pki", "com.fendedex.fiscalnet.apk.pki");
             // PInfo stays null when the download fails or the file is missing, so callers must
             // treat null as "no update information".
-            if (response == true && File.Exists(AppSettings.MainFolder + "Update/com.fendedex.fiscalnet.apk.pki"))
+            if (response == true && File.Exists(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki"))
             {
-                string[] lignes = File.ReadAllText(AppSettings.MainFolder + "Update/com.fendedex.fiscalnet.apk.pki").Split(Environment.NewLine.ToCharArray());
+                string[] lignes = File.ReadAllText(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki").Split(Environment.NewLine.ToCharArray());
                 // Joins the first two lines of the downloaded file as "<version>^<mandatory>",
                 // e.g. "Version=2.1.0" and "Mandatory=1" become "2.1.0^1". Splitting on both '\r'
                 // and '\n' leaves an empty entry between them when the file uses CRLF, so

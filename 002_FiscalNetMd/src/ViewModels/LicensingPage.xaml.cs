@@ -296,10 +296,10 @@ namespace FiscalNetMd.ViewModels
                                 IUpdate a = DependencyService.Get<IUpdate>();
                                 try
                                 {
-                                    FileInfo fi = new FileInfo(AppSettings.UpdateFolder + "FiscalNet.apk");
+                                    FileInfo fi = new FileInfo(AppSettings.UpdateFolder + "/FiscalNet.apk");
                                     try
                                     {
-                                        a.Update(AppSettings.UpdateFolder + "FiscalNet.apk");
+                                        a.Update(AppSettings.UpdateFolder + "/FiscalNet.apk");
                                     }
                                     catch (Exception ex)
                                     {
@@ -346,10 +346,10 @@ namespace FiscalNetMd.ViewModels
                             IUpdate a = DependencyService.Get<IUpdate>();
                             try
                             {
-                                FileInfo fi = new FileInfo(AppSettings.UpdateFolder + "FiscalNet.apk");
+                                FileInfo fi = new FileInfo(AppSettings.UpdateFolder + "/FiscalNet.apk");
                                 try
                                 {
-                                    a.Update(AppSettings.UpdateFolder + "FiscalNet.apk");
+                                    a.Update(AppSettings.UpdateFolder + "/FiscalNet.apk");
                                 }
                                 catch(Exception ex)
                                 {
