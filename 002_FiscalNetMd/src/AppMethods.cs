@@ -352,12 +352,11 @@ namespace FiscalNetMd
             // treat null as "no update information".
             if (response == true && File.Exists(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki"))
             {
-                string[] lignes = File.ReadAllText(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki").Split(Environment.NewLine.ToCharArray());
+                string[] lignes = File.ReadAllLines(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki");
                 // Joins the first two lines of the downloaded file as "<version>^<mandatory>",
-                // e.g. "Version=2.1.0" and "Mandatory=1" become "2.1.0^1". Splitting on both '\r'
-                // and '\n' leaves an empty entry between them when the file uses CRLF, so
-                // lignes[1] is then empty and a file with fewer than two entries throws.
-                string stringEngine = lignes[0].Replace("Version=", "").Replace("\r", "") + "^" + lignes[1].Replace("Mandatory=", "");
+                // e.g. "Version=2.1.0" and "Mandatory=1" become "2.1.0^1", whether the file ends
+                // its lines with LF or CRLF. A file without the second line gives "2.1.0^".
+                string stringEngine = lignes[0].Replace("Version=", "").Replace("\r", "") + "^" + (lignes.Length > 1 ? lignes[1].Replace("Mandatory=", "") : "");
                 PInfo = new PackageInfo
                 {
                     Version = stringEngine
