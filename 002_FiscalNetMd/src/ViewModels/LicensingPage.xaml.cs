@@ -372,7 +372,12 @@ namespace FiscalNetMd.ViewModels
                                 FileInfo fi = new FileInfo(AppSettings.UpdateFolder + "/MicroInventar.apk");
                                 try
                                 {
-                                    a.Update(AppSettings.UpdateFolder + "/MicroInventar.apk");
+                                    // This package is never downloaded here; it is installed only
+                                    // when it is there.
+                                    if (fi.Exists)
+                                    {
+                                        a.Update(AppSettings.UpdateFolder + "/MicroInventar.apk");
+                                    }
                                 }
                                 catch (Exception ex)
                                 {
