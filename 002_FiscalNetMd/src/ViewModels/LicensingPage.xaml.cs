@@ -315,6 +315,10 @@ namespace FiscalNetMd.ViewModels
 
 
                             }
+                            else
+                            {
+                                await Application.Current.MainPage.DisplayAlert(AppResource.Alert_Update_Title, AppResource.UpdateError.Replace("%vers2%", new_Version), AppResource.OK);
+                            }
                             return;
                         }
                     }
@@ -354,6 +358,7 @@ namespace FiscalNetMd.ViewModels
                                 catch(Exception ex)
                                 {
                                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                                    await Application.Current.MainPage.DisplayAlert("alert", ex.Message, "ok");
                                 }
                             }
                             catch (Exception ex)
@@ -362,6 +367,10 @@ namespace FiscalNetMd.ViewModels
                             }
 
 
+                        }
+                        else
+                        {
+                            await Application.Current.MainPage.DisplayAlert(AppResource.Alert_Update_Title, AppResource.UpdateError.Replace("%vers2%", new_Version), AppResource.OK);
                         }
                         
                         if (response)
