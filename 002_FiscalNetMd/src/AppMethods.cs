@@ -310,23 +310,23 @@ namespace FiscalNetMd
         }
 
         /// <summary>
-        /// Repeats the storage-write request for as long as the status is Denied. A user who keeps
-        /// refusing keeps this loop going, and the folders are created only once the status is no
-        /// longer Denied.
+        /// Asks for storage write while the status is Denied. A request answered Denied ends the
+        /// loop (a permanent refusal answers so at once, and asking again would never end); the
+        /// folders are created after it.
         /// </summary>
         public static async Task CreateFolders()
         {
-            PermissionStatus statuscheck;
+            PermissionStatus statuscheck, status;
             do
             {
-                var status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
+                status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
                 if (status == PermissionStatus.Denied)
                 {
                     status = await Permissions.RequestAsync<Permissions.StorageWrite>();
                 }
                 statuscheck = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
             }
-            while (statuscheck == PermissionStatus.Denied);
+            while (statuscheck == PermissionStatus.Denied && status != PermissionStatus.Denied);
             // CreateDirectory does nothing for folders that already exist, so this is safe to
             // repeat on every start.
             Directory.CreateDirectory(AppSettings.MainFolder);
