@@ -278,7 +278,7 @@ namespace FiscalNetMd
 
         }
 
-        public static async void SetSettings()
+        public static void SetSettings()
         {
            
             string filetext = Newtonsoft.Json.JsonConvert.SerializeObject(new Settings
