@@ -155,12 +155,10 @@ namespace FiscalNetMd.PopUps
                 Connecting.IsVisible = false;
                 Connected.IsVisible = true;
             }
-
-            // This is a separate check rather than an else because the fiscal-code test overwrites
-            // operationResult. If that second test fails, it reaches this branch after the
-            // settings were already saved.
-            if (!operationResult.Succeded)
+            else
             {
+                // Only a failed device test shows the error; a failed fiscal-code test leaves the
+                // device connected, as saved above.
                 ErrorStr = string.Format(Language.AppResource.Error, operationResult.ResultInfo);
                 Connecting.IsVisible = false;
                 Error.IsVisible = true;
