@@ -42,12 +42,12 @@ namespace FiscalNetMd.PopUps
                 item.IsNotSelected = false;
             }
 
-            // Tapping the brand that is already selected deselects it, yet the code below still
-            // saves it as the brand.
+            // Tapping the brand that is already selected keeps it marked, with its protocol and
+            // device, and only closes the list.
             if(itemSelected != null && itemSelected.Brand == item.Brand)
             {
-                item.IsSelected = false;
-                item.IsNotSelected = true;
+                Application.Current.MainPage.Navigation.PopModalAsync(false);
+                return;
             }
 
             if (itemSelected == null)
