@@ -38,7 +38,7 @@ namespace FiscalNetMd.ViewModels
         {
             IMessage Message = DependencyService.Get<IMessage>();
 
-            DateTime DeLa = new DateTime(FromDate.Date.Year, FromDate.Date.Month, FromDate.Date.Day, 0, 1, 0);
+            DateTime DeLa = new DateTime(FromDate.Date.Year, FromDate.Date.Month, FromDate.Date.Day, 0, 0, 0);
             DateTime PanaLa = new DateTime(ToDate.Date.Year, ToDate.Date.Month, ToDate.Date.Day, 23, 59, 59);
 
             ActivityPopup.IsVisible = true;
