@@ -419,6 +419,7 @@ namespace FiscalNetMd
         /// </summary>
         public static async Task<string> TCPWrite(string server, string message)
         {
+            TcpClient client = null;
             try
             {
                 // Create a TcpClient.
@@ -426,7 +427,7 @@ namespace FiscalNetMd
                 // connected to the same address as specified by the server, port
                 // combination.
                 Int32 port = 1326;
-                TcpClient client = new TcpClient(server, port);
+                client = new TcpClient(server, port);
 
                 // Get a client stream for reading and writing.
                 var networkAccessService = client.GetStream();
@@ -464,6 +465,9 @@ namespace FiscalNetMd
             }
             catch (Exception e)
             {
+                // Closing the client closes its stream too, so a failed write or read leaves no
+                // socket open.
+                client?.Close();
                 Console.WriteLine("SocketException: {0}", e);
                 return "SocketException:" + e.Message;
             }
