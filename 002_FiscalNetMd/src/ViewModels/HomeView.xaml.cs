@@ -34,7 +34,18 @@ namespace FiscalNetMd.ViewModels
         }
 
         IDeviceInfo deviceInfo = DependencyService.Get<IDeviceInfo>();
-        private MainPage Main;
+        /// <summary>
+        /// Read at each use: the home view shown at start is built inside MainPage's constructor,
+        /// before that page becomes the main page. Null whenever the root page is not a MainPage,
+        /// which is why every busy-popup call below is guarded.
+        /// </summary>
+        private MainPage Main
+        {
+            get
+            {
+                return Application.Current.MainPage as MainPage;
+            }
+        }
         public HomeView()
         {
             InitializeComponent();
@@ -43,9 +54,6 @@ namespace FiscalNetMd.ViewModels
             // for those bindings to resolve.
             BindingContext = this;
 
-            // Main is null whenever the root page is not a MainPage, which is why every busy-popup
-            // call below is guarded.
-            Main = Application.Current.MainPage as MainPage;
             // Only a configured driver enables the tiles; a driver from Selector is assigned but
             // Active stays false, so every operation tile stays disabled.
             if (AppSettings.FiscalDriver != null)
