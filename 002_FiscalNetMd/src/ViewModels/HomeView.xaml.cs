@@ -178,16 +178,15 @@ namespace FiscalNetMd.ViewModels
             Navigation.PushModalAsync(promptPopup);
             await promptPopup.PageClosedTask;
             await Application.Current.MainPage.Navigation.PopModalAsync(false);
-            if (promptPopup.Result == true)
+            // TryParse reads with the device culture, so "12,50" and "12.50" read differently by
+            // locale. An empty or non-numeric amount sends nothing, as Cancel does.
+            if (promptPopup.Result == true && decimal.TryParse(promptPopup.ValueString, out decimal suma))
             {
                 if (Main != null) { Main.ShwoPopup(true); }
                 await Task.Run(async () =>
                 {
                     var result = new OperationResult(false, "", "");
-                    // Convert.ToDecimal parses with the device culture, so "12,50" and "12.50"
-                    // read differently by locale. A null string gives 0, and non-numeric text
-                    // throws.
-                    await driver.CashIn(Convert.ToDecimal(promptPopup.ValueString));
+                    await driver.CashIn(suma);
                     return;
                 });
                 if (Main != null) { Main.ShwoPopup(false); }
@@ -208,13 +207,13 @@ namespace FiscalNetMd.ViewModels
             await promptPopup.PageClosedTask;
             await Application.Current.MainPage.Navigation.PopModalAsync(false);
 
-            if (promptPopup.Result == true)
+            if (promptPopup.Result == true && decimal.TryParse(promptPopup.ValueString, out decimal suma))
             {
                 if (Main != null) { Main.ShwoPopup(true); }
                 await Task.Run(async () =>
                 {
                     var result = new OperationResult(false, "", "");
-                    await driver.CashOut(Convert.ToDecimal(promptPopup.ValueString));
+                    await driver.CashOut(suma);
                     return;
                 });
                 if (Main != null) { Main.ShwoPopup(false); }

@@ -176,6 +176,21 @@ namespace FiscalNetMd.Tests.Phone
         }
 
         [Fact]
+        public async Task CashPrompt_OkWithoutAmount_SendsNothing_ClosesTheBusyPopup()
+        {
+            using (var device = Device())
+            {
+                var app = await StartMain(true);
+                Handler(Shown(app), "CashOut_Tapped");
+                Click(await Modal<PropmptPopUp>(app), "Btn_Ok");
+                await NoModal(app);
+                await Task.Delay(500);
+                Assert.Empty(app.MainPage.Navigation.ModalStack);
+                Assert.DoesNotContain(device.ReceivedCommands(), c => c.StartsWith(";1;0"));
+            }
+        }
+
+        [Fact]
         public async Task XmlExport_OfLastMonth_WritesTheZipInExport()
         {
             using (Device())
