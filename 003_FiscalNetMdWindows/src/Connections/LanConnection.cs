@@ -102,9 +102,8 @@ namespace FiscalNetMd.Windows.Connections
                             }
                             else
                             {
-                                // An unexpected reply leaves the loop, and Open still returns the
-                                // success result built above.
-                                break;
+                                // Any other reply means the login was not accepted, so Open fails.
+                                throw new Exception("Casa de marcat nu a acceptat parola");
                             }
                         }
                     }

@@ -212,5 +212,42 @@ namespace FiscalNetMd.Tests.Windows
                 listener.Stop();
             }
         }
+
+        /// <summary>
+        /// Runs test on a LanConnection to a device on port 8000 that answers each 0x09 it reads
+        /// (the login's first) with the next of answers, then closes the link, reset if asked.
+        /// </summary>
+        static async Task OverDevice(bool reset, string[] answers, Func<LanConnection, Task> test)
+        {
+            AppSettings.BrandEchipament = "Tremol";
+            AppSettings.AdresaEchipament = "127.0.0.1";
+            var listener = new TcpListener(IPAddress.Loopback, 8000);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            listener.Start();
+            _ = Task.Run(() =>
+            {
+                var client = listener.AcceptTcpClient();
+                foreach (var answer in answers)
+                {
+                    for (int b = 0; b >= 0 && b != 9; b = client.GetStream().ReadByte()) { }
+                    client.GetStream().Write(Encoding.ASCII.GetBytes(answer), 0, answer.Length);
+                }
+                // The socket itself is closed, since closing the client would send a FIN first.
+                client.Client.LingerState = new LingerOption(reset, 0);
+                client.Client.Close();
+            });
+            try
+            {
+                await test(new LanConnection());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public Task LanConnection_OpenFails_WhenTheDeviceDoesNotAcceptTheLogin() =>
+            OverDevice(false, new[] { "X" }, async link => Assert.False(link.Open("").Succeded));
     }
 }
