@@ -1,5 +1,6 @@
 using FiscalNetMd.Models;
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -151,22 +152,15 @@ namespace FiscalNetMd.Windows.Connections
                 Open(AppSettings.AdresaEchipament);
             }
             var Stream = tcpClient.GetStream();
-            try
+            // A failed read throws to the caller; -1 means the device closed the link, and is
+            // thrown the same way rather than read again.
+            int Result = Stream.ReadByte();
+            Stream.Flush();
+            if (Result == -1)
             {
-                int Result;
-                // -1 means end of stream, so this spins until a byte arrives or the read throws.
-                do
-                {
-                    Result = Stream.ReadByte();
-                    Stream.Flush();
-                } while (Result == -1);
-                return Result;
+                throw new IOException("Casa de marcat a inchis conexiunea");
             }
-            catch (Exception)
-            {
-            }
-            // 0 on any exception, which cannot be told apart from a received zero byte.
-            return 0;
+            return Result;
         }
 
         public OperationResult Write(byte[] byteToSend)

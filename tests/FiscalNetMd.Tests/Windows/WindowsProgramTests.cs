@@ -249,5 +249,24 @@ namespace FiscalNetMd.Tests.Windows
         [Fact]
         public Task LanConnection_OpenFails_WhenTheDeviceDoesNotAcceptTheLogin() =>
             OverDevice(false, new[] { "X" }, async link => Assert.False(link.Open("").Succeded));
+
+        [Fact]
+        public Task LanConnection_ReadByteFails_WhenTheDeviceClosesTheLink() =>
+            OverDevice(false, new[] { "@" }, async link =>
+            {
+                Assert.True(link.Open("").Succeded);
+                var read = Task.Run(link.ReadByte);
+                await Task.WhenAny(read, Task.Delay(5000));
+                Assert.True(read.IsFaulted);
+            });
+
+        [Fact]
+        public Task LanConnection_ReadByteFails_WhenTheLinkIsReset() =>
+            OverDevice(true, new[] { "@", "" }, async link =>
+            {
+                Assert.True(link.Open("").Succeded);
+                link.Write(new byte[] { 9 });
+                await Assert.ThrowsAnyAsync<IOException>(link.ReadByte);
+            });
     }
 }
