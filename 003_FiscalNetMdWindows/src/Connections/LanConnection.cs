@@ -124,24 +124,17 @@ namespace FiscalNetMd.Windows.Connections
 
         public byte[] Read(byte[] buffer, int ofset, int lenght)
         {
-            var Result = buffer;
             if (!tcpClient.Connected)
             {
-                // The result of the reconnect is ignored; GetStream throws if it failed, outside
-                // the try.
+                // The result of the reconnect is ignored; GetStream throws if it failed.
                 Open(AppSettings.AdresaEchipament);
             }
             var Stream = tcpClient.GetStream();
-            try
-            {
-                // The offset and length parameters are ignored: it reads into the whole buffer
-                // from index 0, and errors are swallowed, so the caller gets the buffer unchanged.
-                Stream.Read(Result, 0, buffer.Length);
-                Stream.Flush();
-            }
-            catch (Exception)
-            {
-            }
+            // Reads up to lenght bytes into buffer at ofset and returns just the bytes read; a
+            // failed read throws to the caller.
+            var Result = new byte[Stream.Read(buffer, ofset, lenght)];
+            Stream.Flush();
+            Array.Copy(buffer, ofset, Result, 0, Result.Length);
             return Result;
         }
 

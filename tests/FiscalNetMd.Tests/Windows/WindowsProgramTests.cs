@@ -268,5 +268,26 @@ namespace FiscalNetMd.Tests.Windows
                 link.Write(new byte[] { 9 });
                 await Assert.ThrowsAnyAsync<IOException>(link.ReadByte);
             });
+
+        [Fact]
+        public Task LanConnection_ReadFails_WhenTheLinkIsReset() =>
+            OverDevice(true, new[] { "@", "" }, async link =>
+            {
+                Assert.True(link.Open("").Succeded);
+                link.Write(new byte[] { 9 });
+                Assert.ThrowsAny<IOException>(() => link.Read(new byte[4], 0, 4));
+            });
+
+        [Fact]
+        public Task LanConnection_Read_GivesJustTheBytesRead_AtTheOffset() =>
+            OverDevice(false, new[] { "@", "AB" }, async link =>
+            {
+                Assert.True(link.Open("").Succeded);
+                link.Write(new byte[] { 9 });
+                await Until(() => link.Avaible() == 2);
+                var buffer = new byte[6];
+                Assert.Equal("AB", Encoding.ASCII.GetString(link.Read(buffer, 2, 4)));
+                Assert.Equal(new byte[] { 0, 0, 65, 66, 0, 0 }, buffer);
+            });
     }
 }
