@@ -197,8 +197,12 @@ namespace FiscalNetMd.Windows.Connections
             {
                 try
                 {
-                    // On a NetworkStream Flush does nothing, so unread input is not discarded.
-                    tcpClient.GetStream().Flush();
+                    // Reads and drops the input already received, so stale bytes are not taken
+                    // for the next reply.
+                    while (tcpClient.Available > 0)
+                    {
+                        tcpClient.GetStream().Read(new byte[tcpClient.Available], 0, tcpClient.Available);
+                    }
                 }
                 catch (Exception)
                 {

@@ -289,5 +289,17 @@ namespace FiscalNetMd.Tests.Windows
                 Assert.Equal("AB", Encoding.ASCII.GetString(link.Read(buffer, 2, 4)));
                 Assert.Equal(new byte[] { 0, 0, 65, 66, 0, 0 }, buffer);
             });
+
+        [Fact]
+        public Task LanConnection_DiscardInBuffer_DropsTheStaleInput() =>
+            OverDevice(false, new[] { "@", "x", "A" }, async link =>
+            {
+                Assert.True(link.Open("").Succeded);
+                link.Write(new byte[] { 9 });
+                await Until(() => link.Avaible() == 1);
+                link.DiscardInBuffer();
+                link.Write(new byte[] { 9 });
+                Assert.Equal('A', await link.ReadByte());
+            });
     }
 }
