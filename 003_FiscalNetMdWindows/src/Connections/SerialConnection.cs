@@ -78,12 +78,12 @@ namespace FiscalNetMd.Windows.Connections
             {
                 try
                 {
-                    // Open failures are swallowed and success is returned anyway, so the next
-                    // Write or Read shows the error.
+                    // A port that is missing or in use fails the open, with the reason.
                     SerialPort.Open();
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    return new OperationResult(false, e.Message, "", null);
                 }
                 Result = new OperationResult(true, "", "", null);
             }

@@ -301,5 +301,14 @@ namespace FiscalNetMd.Tests.Windows
                 link.Write(new byte[] { 9 });
                 Assert.Equal('A', await link.ReadByte());
             });
+
+        [Fact]
+        public void SerialConnection_OpenFails_ForAMissingPort()
+        {
+            AppSettings.AdresaEchipament = "/dev/ttyFNW9:9600";
+            var opened = new SerialConnection().Open("");
+            Assert.False(opened.Succeded);
+            Assert.False(string.IsNullOrEmpty(opened.ResultInfo));
+        }
     }
 }
