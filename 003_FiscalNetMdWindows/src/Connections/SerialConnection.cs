@@ -99,10 +99,9 @@ namespace FiscalNetMd.Windows.Connections
             {
                 SerialPort.Open();
             }
-            var Result = buffer;
-            // Reads up to buffer.Length bytes at index 0 and returns the same array; the byte
-            // count read is not returned, so leftover contents can stay.
-            SerialPort.Read(Result, 0, Result.Length);
+            // Reads up to lenght bytes into buffer at ofset and returns just the bytes read.
+            var Result = new byte[SerialPort.Read(buffer, ofset, lenght)];
+            Array.Copy(buffer, ofset, Result, 0, Result.Length);
             return Result;
         }
         public async Task<byte[]> ReadAsync(byte[] buffer, int ofset, int lenght)
@@ -114,8 +113,10 @@ namespace FiscalNetMd.Windows.Connections
                 {
                     SerialPort.Open();
                 }
-                SerialPort.Read(buff, 0, buff.Length);
+                // Just the bytes read, from ofset in buffer.
+                buff = new byte[SerialPort.Read(buffer, ofset, lenght)];
             });
+            Array.Copy(buffer, ofset, buff, 0, buff.Length);
             return buff;
         }
 
