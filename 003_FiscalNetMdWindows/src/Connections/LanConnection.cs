@@ -54,6 +54,7 @@ namespace FiscalNetMd.Windows.Connections
 
         public OperationResult Open(string name)
         {
+            tcpClient?.Close();
             tcpClient = new TcpClient();
             var OpResult = new OperationResult(true, "", "", null);
             try
@@ -112,8 +113,9 @@ namespace FiscalNetMd.Windows.Connections
             }
             catch (Exception e)
             {
-                // After a failure the client is replaced, so Connected stays false and later calls
-                // try Open again.
+                // After a failure the client is closed and replaced, so Connected stays false and
+                // later calls try Open again.
+                this.tcpClient.Close();
                 this.tcpClient = new TcpClient();
                 OpResult.Succeded = false;
                 OpResult.ResultInfo = e.Message;
