@@ -25,11 +25,11 @@ namespace FiscalNetMd.Windows.Connections
         {
             if (!String.IsNullOrEmpty(AppSettings.AdresaEchipament))
             {
-                // Without a ':' the index [1] throws IndexOutOfRangeException in the constructor.
+                // Without a ':' the port keeps SerialPort's default baud rate, 9600.
                 string[] detalii = AppSettings.AdresaEchipament.Split(':');
                 SerialPort = new SerialPort()
                 {
-                    BaudRate = Convert.ToInt32(detalii[1]),
+                    BaudRate = detalii.Length > 1 ? Convert.ToInt32(detalii[1]) : 9600,
                     PortName = detalii[0],
                     ReadTimeout = 1500,
                     WriteTimeout = 1500
