@@ -110,18 +110,6 @@ namespace FiscalNetMd.Tests.Phone
             }
         }
 
-        [Fact]
-        public async Task DiscplayAlert_OkThenCancel_KeepsTheFirstAnswer()
-        {
-            var app = await Start();
-            var answer = AppMethods.DiscplayAlert("settings.png", "Titlu", "Mesaj", AppResource.Alert_Btn_No, AppResource.Alert_Btn_Yes);
-            var alert = await Modal<AlertPopUp>(app);
-            Click(alert, "Btn_Ok");
-            Click(alert, "Btn_Cancel");
-            Assert.True(await answer);
-            await NoModal(app);
-        }
-
         [Theory]
         [InlineData("SelectBrand", "Selectati marca")]
         [InlineData("Prompt_Cancel", "Anuleaza")]

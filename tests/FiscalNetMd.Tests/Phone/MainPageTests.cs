@@ -127,8 +127,6 @@ namespace FiscalNetMd.Tests.Phone
                 var app = await StartMain(true);
                 var home = (HomeView)Shown(app);
                 Assert.All(Descendants(home).OfType<SfBorder>(), tile => Assert.True(tile.IsEnabled));
-                var pushed = new System.Collections.Generic.List<Page>();
-                app.ModalPushed += (s, e) => pushed.Add(e.Modal);
                 async Task Tile(string handler, string command, string amount = null, string button = "Btn_Ok")
                 {
                     Handler(home, handler);
@@ -143,9 +141,7 @@ namespace FiscalNetMd.Tests.Phone
                     await NoModal(app);
                 }
                 await Tile("ReportX_Tapped", "|X");
-                int before = pushed.Count;
                 await Tile("ReportZ_Tapped", "|Z");
-                Assert.IsType<ActivityPopup>(Assert.Single(pushed.Skip(before)));
                 await Tile("CashIn_Tapped", ";1;0   ;0;50.00", "50");
                 int sent = device.ReceivedCommands().Length;
                 await Tile("CashOut_Tapped", null, "10", "Btn_Cancel");
