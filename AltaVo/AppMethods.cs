@@ -39,18 +39,18 @@ namespace AltaVo
         {
             try
             {
-                AppWarning warningInfo1 = new AppWarning();
+                AppWarning appWarning = new AppWarning();
 
-                warningInfo1.Application = AppSettings.NumeAplicatie;
-                warningInfo1.Tenant = AppSettings.LicenceInfo.TenantName;
-                warningInfo1.FiscalCode = AppSettings.LicenceInfo.FiscalCode;
-                warningInfo1.Device = AppSettings.LicenceInfo.DeviceName;
-                warningInfo1.WarningDate = DateTime.Now;
-                warningInfo1.WarningLevel = 1;
-                warningInfo1.WarningName = warning;
-                warningInfo1.WarningInfo = warningInfo;
+                appWarning.Application = AppSettings.NumeAplicatie;
+                appWarning.Tenant = AppSettings.LicenceInfo.TenantName;
+                appWarning.FiscalCode = AppSettings.LicenceInfo.FiscalCode;
+                appWarning.Device = AppSettings.LicenceInfo.DeviceName;
+                appWarning.WarningDate = DateTime.Now;
+                appWarning.WarningLevel = 1;
+                appWarning.WarningName = warning;
+                appWarning.WarningInfo = warningInfo;
 
-                string json = JsonConvert.SerializeObject(warningInfo1);
+                string json = JsonConvert.SerializeObject(appWarning);
 
                 PostAppStatusWithResponse("http://status.example/api/AppWarnings", json);
             }
@@ -98,8 +98,7 @@ namespace AltaVo
                     {
                         using (var reader = new StreamReader(httpResponse.GetResponseStream()))
                         {
-                            var errorResponse = reader.ReadToEnd();
-                            result = errorResponse;
+                            result = reader.ReadToEnd();
                         }
                     }
                 }
