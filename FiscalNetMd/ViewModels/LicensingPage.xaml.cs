@@ -13,7 +13,11 @@ using Syncfusion.XForms.Buttons;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using AltaVo;
 using AltaVo.Models;
+using FiscalNetMd;
+using FiscalNetMd.Utils;
+using System.Net.Http;
 
 
 namespace FiscalNetMd.ViewModels
