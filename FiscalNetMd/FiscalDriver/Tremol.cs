@@ -40,7 +40,7 @@ namespace FiscalNetMd.FiscalDriver
         SHA256Managed Sha = new SHA256Managed();
         public List<byte> LastFullRespRaw = new List<byte>(255);
 
-        public static GEnum0 last_command_error;
+        public static FiscalStatusCode last_command_error;
         public int Data_Display_Time;
         private static byte next_cmd_id;
         private byte cmd_id;
@@ -1341,7 +1341,7 @@ namespace FiscalNetMd.FiscalDriver
                     }
                     if ((DateTime.Now - dt0).TotalMilliseconds >= 30000)
                     {
-                        throw new GException0(GEnum0.const_3);
+                        throw new TremolException(FiscalStatusCode.Status102);
                     }
                 }
             }
@@ -1446,7 +1446,7 @@ namespace FiscalNetMd.FiscalDriver
                     string[] response = await SendCommandGetArray("{0}", '`');
                     if (response.Length < 1)
                     {
-                        throw new GException0(GEnum0.const_7);
+                        throw new TremolException(FiscalStatusCode.Status106);
                     }
                     result = new OperationResult(true, response[0], "", null);
 
@@ -1472,7 +1472,7 @@ namespace FiscalNetMd.FiscalDriver
                     string[] response = await SendCommandGetArray("{0}", 'a');
                     if (response.Length < 1)
                     {
-                        throw new GException0(GEnum0.const_7);
+                        throw new TremolException(FiscalStatusCode.Status106);
                     }
                     result = new OperationResult(true, response[0], "", null);
                     if (response[0].Contains("\0\0\0\0"))
@@ -1648,7 +1648,7 @@ namespace FiscalNetMd.FiscalDriver
         {
             if ((opNum < 1) || (opNum > 99))
             {
-                throw new GException0(GEnum0.const_2);
+                throw new TremolException(FiscalStatusCode.Status101);
             }
         }
         public async Task<OperationResult> OpenFiscalReceipt(int opNum, string password)
@@ -1662,7 +1662,7 @@ namespace FiscalNetMd.FiscalDriver
                 await this.SendCommand(true, "0{0};{1};{2};{3};{4}", new object[] { opNum, fix_len(password, 4), '0', '0', '0' });
 
             }
-            catch (GException0 e)
+            catch (TremolException e)
             {
                 // The "24 hours without daily report" error fails with ERR102; any other device
                 // error fails with its own message.
@@ -1689,7 +1689,7 @@ namespace FiscalNetMd.FiscalDriver
             {
                 await this.SendCommand(true, "0{0};{1};{2};{3};{4}", new object[] { opNum, fix_len(password, 4), '0', '1', '0' });
             }
-            catch (GException0 e)
+            catch (TremolException e)
             {
                 if (e.Message.Contains("FP: 24 hours without daily report;"))
                 {
@@ -1715,7 +1715,7 @@ namespace FiscalNetMd.FiscalDriver
             {
                 await this.SendCommand(true, command);
             }
-            catch (GException0 e)
+            catch (TremolException e)
             {
                 if (e.Message.Contains("FP: 24 hours without daily report;"))
                 {
@@ -1792,7 +1792,7 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     if ((discount < -999999999M) || (discount > 9999999999L))
                     {
-                        throw new GException0(257);
+                        throw new TremolException(FiscalStatusCode.Status101);
                     }
                     command = command + ";" + d2s(discount);
                 }
@@ -1800,7 +1800,7 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     if ((discount < -99.99M) || (discount > 999.99M))
                     {
-                        throw new GException0(257);
+                        throw new TremolException(FiscalStatusCode.Status101);
                     }
                     command = command + "," + d2s(discount) + "%";
                 }
@@ -1816,7 +1816,7 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch
             {
-                throw new GException0(0x106);
+                throw new TremolException(FiscalStatusCode.Status106);
             }
         }
         private static decimal s2d(string str)
@@ -1846,7 +1846,7 @@ namespace FiscalNetMd.FiscalDriver
             {
                 temp = await SendCommand(get_reply, data_cmd);
             }
-            catch (GException0 ex)
+            catch (TremolException ex)
             {
                 throw ex;
             }
@@ -1864,33 +1864,33 @@ namespace FiscalNetMd.FiscalDriver
             this.LastFullRespRaw.Clear();
             // The length counts the data plus the length and id bytes. Three data bytes give a
             // length of 5 and a 9-byte buffer.
-            int num = data_cmd.Length + 2;
+            int frameLength = data_cmd.Length + 2;
             // Frames longer than 250 are refused unless the first data byte is 77, so only that
             // command may exceed the limit.
-            if (num > 250 && data_cmd[0] != 77)
+            if (frameLength > 250 && data_cmd[0] != 77)
             {
-                throw new GException0(GEnum0.const_2);
+                throw new TremolException(FiscalStatusCode.Status101);
             }
             byte[] buffer = new byte[data_cmd.Length + 6];
             // The counter is static, so every driver instance shares one id sequence.
-            byte num2 = (byte)(Tremol.next_cmd_id + 1);
-            Tremol.next_cmd_id = num2;
+            byte nextId = (byte)(Tremol.next_cmd_id + 1);
+            Tremol.next_cmd_id = nextId;
             // The id always stays in the range 32..158. A counter value of 1 gives 1 % 127 + 32 =
             // 33, and 127 wraps back to 32.
-            this.cmd_id = (byte)((int)(num2 % 127) + 32);
+            this.cmd_id = (byte)(nextId % 127 + 32);
             buffer[0] = Tremol.STX;
             // The length byte is sent offset by 32. A length of 5 goes on the wire as 37.
-            buffer[1] = (byte)(num + 32);
+            buffer[1] = (byte)(frameLength + 32);
             buffer[2] = this.cmd_id;
             Array.Copy(data_cmd, 0, buffer, 3, data_cmd.Length);
             // The checksum covers the length byte, the id byte and the data, starting at index 1.
             // It is written into the two bytes just before the final 10.
-            this.MakeCRC(buffer, 1, num);
-            buffer[buffer.Length - 1] = 10;
+            this.MakeCRC(buffer, 1, frameLength);
+            buffer[buffer.Length - 1] = ETX;
             this.last_response_raw = null;
             // A ping always runs before the write, so a device that does not answer raises an
             // error before any command bytes are sent.
-            await this.Ping(5, GEnum0.const_10, 10, true);
+            await this.Ping(BUSY, FiscalStatusCode.Status10A, 10, true);
             try
             {
                 // Stale input is discarded so that leftover bytes cannot be taken as the start of
@@ -1906,15 +1906,15 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (Exception ex)
             {
-                // A timeout while writing maps to const_3. Any other transport failure maps to
-                // const_1. GetResponse uses the same split.
+                // A timeout while writing maps to Status102. Any other transport failure maps to
+                // Status100. GetResponse uses the same split.
                 if (ex.GetType() != typeof(TimeoutException))
                 {
-                    throw new GException0(GEnum0.const_1, ex);
+                    throw new TremolException(FiscalStatusCode.Status100, ex);
                 }
-                throw new GException0(GEnum0.const_3, ex);
+                throw new TremolException(FiscalStatusCode.Status102, ex);
             }
-            GException0.genum0_0 = GEnum0.const_0;
+            TremolException.LastError = FiscalStatusCode.None;
             if (!get_reply)
             {
                 return null;
@@ -1923,7 +1923,7 @@ namespace FiscalNetMd.FiscalDriver
             {
                 this.last_response_raw = await GetResponse(buffer);
             }
-            catch (GException0 ex)
+            catch (TremolException ex)
             {
                 throw ex;
             }
@@ -1969,7 +1969,7 @@ namespace FiscalNetMd.FiscalDriver
                 string txt = TextEncoding.GetString(temp, 0, temp.Length);
                 if (txt.Length <= 1)
                 {
-                    throw new GException0(GEnum0.const_7);
+                    throw new TremolException(FiscalStatusCode.Status106);
                 }
                 // The first character of the reply is dropped and the trailing ';' characters are
                 // trimmed.
@@ -1985,13 +1985,13 @@ namespace FiscalNetMd.FiscalDriver
         /// </summary>
         private void MakeCRC(byte[] data, int start, int length)
         {
-            byte num = 0;
+            byte crc = 0;
             for (int i = 0; i < length; i++)
             {
-                num = (byte)(num ^ data[start + i]);
+                crc = (byte)(crc ^ data[start + i]);
             }
-            data[start + length] = (byte)((num >> 4) | 0x30);
-            data[(start + length) + 1] = (byte)((num & 15) | 0x30);
+            data[start + length] = (byte)((crc >> 4) | 0x30);
+            data[(start + length) + 1] = (byte)((crc & 15) | 0x30);
         }
 
         /// <summary> Reads the response.
@@ -2005,142 +2005,141 @@ namespace FiscalNetMd.FiscalDriver
             // status code. An STX-led frame carries data whose id must match the command just
             // sent.
             this.LastFullRespRaw.Clear();
-            ArrayList arrayList = new ArrayList();
-            int num = 0;
+            ArrayList frameBytes = new ArrayList();
+            int received = 0;
             // This is the number of resends allowed when the device answers with RETRY (14). Each
             // resend starts the frame over from scratch.
-            int num2 = this.cmd_retries;
+            int retriesLeft = this.cmd_retries;
             while (true)
             {
                 try
                 {
-                    num = await this.melvavelConnection.ReadByte();
-                    this.LastFullRespRaw.Add((byte)num);
+                    received = await this.melvavelConnection.ReadByte();
+                    this.LastFullRespRaw.Add((byte)received);
                 }
                 catch (Exception ex)
                 {
                     if (ex.GetType() != typeof(TimeoutException))
                     {
-                        throw new GException0(GEnum0.const_1, ex);
+                        throw new TremolException(FiscalStatusCode.Status100, ex);
                     }
-                    throw new GException0(GEnum0.const_3, ex);
+                    throw new TremolException(FiscalStatusCode.Status102, ex);
                 }
-                if (arrayList.Count != 0)
+                if (frameBytes.Count != 0)
                 {
                     // The second byte of an STX frame is the length plus 32. The remaining length
                     // minus one bytes are read in one block instead of byte by byte.
-                    if (arrayList.Count == 1 && (byte)arrayList[0] == STX)
+                    if (frameBytes.Count == 1 && (byte)frameBytes[0] == STX)
                     {
                         // The & 127 keeps the length in 0..127. A length byte of 40 means 8, so 7
                         // more bytes are read in one block.
-                        int num3 = (num - 32) & 127;
-                        if (num3 > 1)
+                        int blockLength = (received - 32) & 127;
+                        if (blockLength > 1)
                         {
-                            byte[] array = new byte[num3 - 1];
-                            int num4 = 0;
+                            byte[] block = new byte[blockLength - 1];
+                            int bytesRead = 0;
                             try
                             {
-                                num4 = this.melvavelConnection.Read(array, 0, array.Length).Length;
+                                bytesRead = this.melvavelConnection.Read(block, 0, block.Length).Length;
                             }
                             catch (Exception)
                             {
                             }
-                            arrayList.Add((byte)num);
-                            for (int i = 0; i < num4; i++)
+                            frameBytes.Add((byte)received);
+                            for (int i = 0; i < bytesRead; i++)
                             {
-                                arrayList.Add(array[i]);
+                                frameBytes.Add(block[i]);
                             }
                             continue;
                         }
                     }
-                    if (num == 10)
+                    if (received == ETX)
                     {
                         // Fewer than five bytes cannot hold a start byte, the length, the id and
                         // two checksum bytes, so the frame is rejected.
-                        if (arrayList.Count < 5)
+                        if (frameBytes.Count < 5)
                         {
-                            throw new GException0(GEnum0.const_7);
+                            throw new TremolException(FiscalStatusCode.Status106);
                         }
                         // Any noise before the first STX or ACK is dropped, so the checksum is
                         // computed over the real frame.
-                        while ((byte)arrayList[0] != STX && (byte)arrayList[0] != ACK)
+                        while ((byte)frameBytes[0] != STX && (byte)frameBytes[0] != ACK)
                         {
-                            arrayList.RemoveAt(0);
+                            frameBytes.RemoveAt(0);
                         }
-                        byte[] array2 = (byte[])arrayList.ToArray(typeof(byte));
-                        byte b = array2[array2.Length - 2];
-                        byte b2 = array2[array2.Length - 1];
+                        byte[] frame = (byte[])frameBytes.ToArray(typeof(byte));
+                        byte crcHigh = frame[frame.Length - 2];
+                        byte crcLow = frame[frame.Length - 1];
                         // The checksum is recomputed in place over everything between the start
                         // byte and the two received checksum bytes. It is then compared with the
-                        // copies saved in b and b2.
-                        this.MakeCRC(array2, 1, array2.Length - 3);
-                        if (array2[array2.Length - 2] != b || array2[array2.Length - 1] != b2)
+                        // copies saved in crcHigh and crcLow.
+                        this.MakeCRC(frame, 1, frame.Length - 3);
+                        if (frame[frame.Length - 2] != crcHigh || frame[frame.Length - 1] != crcLow)
                         {
-                            throw new GException0(GEnum0.const_5);
+                            throw new TremolException(FiscalStatusCode.Status104);
                         }
-                        int num5;
-                        if (array2[0] != ACK)
+                        int statusHigh;
+                        if (frame[0] != ACK)
                         {
                             // A data reply must carry the id of the command just sent. A reply
                             // that belongs to an earlier command is rejected.
-                            if (array2[2] != this.cmd_id)
+                            if (frame[2] != this.cmd_id)
                             {
-                                throw new GException0(GEnum0.const_11);
+                                throw new TremolException(FiscalStatusCode.Status10B);
                             }
                             // The declared length must equal the actual frame length minus three,
                             // meaning without the start byte and the two checksum bytes.
-                            if (array2[1] - 32 != array2.Length - 3)
+                            if (frame[1] - 32 != frame.Length - 3)
                             {
-                                throw new GException0(GEnum0.const_7);
+                                throw new TremolException(FiscalStatusCode.Status106);
                             }
                             // Returns only the payload. The start, length and id bytes and the two
                             // checksum bytes are cut off.
-                            array2 = new byte[arrayList.Count - 5];
-                            arrayList.CopyTo(3, array2, 0, array2.Length);
-                            return array2;
+                            frame = new byte[frameBytes.Count - 5];
+                            frameBytes.CopyTo(3, frame, 0, frame.Length);
+                            return frame;
                         }
                         // In an ACK frame, the two characters before the checksum hold a status
                         // byte as two hex-like characters.
-                        byte num6 = array2[array2.Length - 4];
-                        byte num7 = array2[array2.Length - 3];
+                        byte statusHighChar = frame[frame.Length - 4];
+                        byte statusLowChar = frame[frame.Length - 3];
                         // Digit characters keep their raw code. Only the low four bits survive
                         // once the value is shifted and cast to a byte, so '1' (49) << 4 becomes
                         // 0x10 after the cast.
-                        if (num6 <= 57)
+                        if (statusHighChar <= 57)
                         {
-                            num5 = num6;
+                            statusHigh = statusHighChar;
                         }
-                        else if (num6 <= 63)
+                        else if (statusHighChar <= 63)
                         {
-                            num5 = num6 - 48;
+                            statusHigh = statusHighChar - 48;
                         }
                         else
                         {
                             // Letters map 'A' (65) to 10, so the characters 'A' and '3' give the
                             // status 0xA3.
-                            num5 = num6 - 55;
+                            statusHigh = statusHighChar - 55;
                         }
-                        int num8 = num5 << 4;
-                        byte b3;
-                        if (num7 <= 57)
+                        int statusHighNibble = statusHigh << 4;
+                        byte statusLow;
+                        if (statusLowChar <= 57)
                         {
-                            b3 = (byte)num7;
+                            statusLow = statusLowChar;
                         }
-                        else if (num7 <= 63)
+                        else if (statusLowChar <= 63)
                         {
-                            b3 = (byte)(num7 - 48);
+                            statusLow = (byte)(statusLowChar - 48);
                         }
                         else
                         {
-                            b3 = (byte)(num7 - 55);
+                            statusLow = (byte)(statusLowChar - 55);
                         }
-                        byte b4 = (byte)(num8 | (b3 & 15));
-                        byte b5 = b4;
-                        // Any non-zero status becomes a GException0 that carries that code. A zero
+                        byte status = (byte)(statusHighNibble | (statusLow & 15));
+                        // Any non-zero status becomes a TremolException that carries that code. A zero
                         // status means success with no data, and null is returned.
-                        if (b5 != 0)
+                        if (status != 0)
                         {
-                            throw new GException0((int)b5);
+                            throw new TremolException(status);
                         }
                         return null;
                     }
@@ -2149,66 +2148,66 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     // The first byte of a reply decides its kind. 3 (ANTIECHO) and 21 (NACK) fail
                     // at once, and 14 (RETRY) resends the request.
-                    if (num == 3)
+                    if (received == ANTIECHO)
                     {
-                        throw new GException0(GEnum0.const_13);
+                        throw new TremolException(FiscalStatusCode.Status10E);
                     }
-                    if (num == 21)
+                    if (received == NACK)
                     {
-                        throw new GException0(GEnum0.const_4);
+                        throw new TremolException(FiscalStatusCode.Status103);
                     }
-                    if (num == 14)
+                    if (received == RETRY)
                     {
                         // Once the retries are used up, or when there is no request to resend,
-                        // RETRY becomes const_8.
-                        if (num2 <= 0 || request == null)
+                        // RETRY becomes Status107.
+                        if (retriesLeft <= 0 || request == null)
                         {
-                            throw new GException0(GEnum0.const_8);
+                            throw new TremolException(FiscalStatusCode.Status107);
                         }
-                        num2--;
-                        arrayList.Clear();
+                        retriesLeft--;
+                        frameBytes.Clear();
                         this.LastFullRespRaw.Clear();
                         Thread.Sleep(50);
                         this.melvavelConnection.Write(request);
                         continue;
                     }
                 }
-                arrayList.Add((byte)num);
+                frameBytes.Add((byte)received);
                 // An ACK frame longer than six bytes has no valid form here, so it is rejected.
-                if (arrayList.Count > 6 && (byte)arrayList[0] == ACK)
+                if (frameBytes.Count > 6 && (byte)frameBytes[0] == ACK)
                 {
-                    throw new GException0(GEnum0.const_6);
+                    throw new TremolException(FiscalStatusCode.Status105);
                 }
                 // After 256 bytes with no terminating 10, reading stops and the reply is reported
-                // as malformed (const_7).
-                if (arrayList.Count > 255)
+                // as malformed (Status106).
+                if (frameBytes.Count > 255)
                 {
                     break;
                 }
             }
-            throw new GException0(GEnum0.const_7);
+            throw new TremolException(FiscalStatusCode.Status106);
         }
 
         /// <summary>
-        /// Sends a ping and interprets the single status byte that comes back. It returns const_0
+        /// Sends a ping and interprets the single status byte that comes back. It returns None
         /// when the device is ready, and otherwise res_default or a specific error.
         /// </summary>
-        internal async Task<GEnum0> Ping(byte ping_code, GEnum0 res_default, int retries, bool throw_exception)
+        internal async Task<FiscalStatusCode> Ping(byte ping_code, FiscalStatusCode res_default, int retries, bool throw_exception)
         {
             if (TEST)
             {
-                return GEnum0.const_0;
+                return FiscalStatusCode.None;
             }
-            GException0.genum0_0 = GEnum0.const_0;
+            TremolException.LastError = FiscalStatusCode.None;
             if (this.melvavelConnection == null)
             {
                 if (throw_exception)
                 {
-                    throw new GException0(GEnum0.const_14);
+                    throw new TremolException(FiscalStatusCode.Status10F);
                 }
-                return GEnum0.const_14;
+                return FiscalStatusCode.Status10F;
             }
-            byte num = ANTIECHO;
+            byte sentPing = ANTIECHO;
             byte[] buffer;
             // new_ping records which ping style the device understands. While it is still null,
             // the first probe is sent as PING_NEW followed by the ping code.
@@ -2230,29 +2229,29 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     PING_NEW
                 };
-                num = PING_NEW;
+                sentPing = PING_NEW;
             }
             this.melvavelConnection.DiscardInBuffer();
-            int num2 = retries;
-            for (int i = 0; i < num2; i++)
+            int attempts = retries;
+            for (int i = 0; i < attempts; i++)
             {
-                int num3 = 0;
+                int answer = 0;
                 this.melvavelConnection.DiscardInBuffer();
                 this.melvavelConnection.Write(buffer);
                 try
                 {
-                    num3 = await this.melvavelConnection.ReadByte();
+                    answer = await this.melvavelConnection.ReadByte();
                     // Any byte read raises the loop limit to 200, so a device that answers keeps
                     // being polled for longer than the caller's retry count.
-                    if (num3 != -1)
+                    if (answer != -1)
                     {
-                        num2 = 200;
+                        attempts = 200;
                     }
                     if (this.new_ping == null)
                     {
                         // A first answer of 4 or 5 marks the device as using the older ping. Any
                         // other answer marks it as using the newer one.
-                        if (num3 == 4 || num3 == 5)
+                        if (answer == PING || answer == BUSY)
                         {
                             this.new_ping = new bool?(false);
                         }
@@ -2266,73 +2265,73 @@ namespace FiscalNetMd.FiscalDriver
                 {
                     throw new Exception(ex.Message);
                 }
-                if (num3 != (int)ping_code)
+                if (answer != ping_code)
                 {
-                    byte b = (byte)(num3 & 240);
-                    // The high nibble selects a fault class. 0x60 maps to const_16, 0x50 to
-                    // const_18 and 0x70 to const_17.
-                    if (((int)num3 & 240) == 96)
+                    byte faultClass = (byte)(answer & 240);
+                    // The high nibble selects a fault class. 0x60 maps to Status111, 0x50 to
+                    // Status113 and 0x70 to Status112.
+                    if (faultClass == 0x60)
                     {
-                        throw new GException0(GEnum0.const_16);
+                        throw new TremolException(FiscalStatusCode.Status111);
                     }
-                    if (b == 80)
+                    if (faultClass == 0x50)
                     {
-                        throw new GException0(GEnum0.const_18);
+                        throw new TremolException(FiscalStatusCode.Status113);
                     }
-                    if (b == 112)
+                    if (faultClass == 0x70)
                     {
-                        throw new GException0(GEnum0.const_17);
+                        throw new TremolException(FiscalStatusCode.Status112);
                     }
                     // With the newer ping, a 01xxxxxx byte is a status mask. Bit 1 raises
-                    // const_15. Bit 0 on a BUSY probe means still busy. Otherwise the device is
+                    // Status110. Bit 0 on a BUSY probe means still busy. Otherwise the device is
                     // ready.
-                    if (this.new_ping == true && ((int)num3 & 192) == 64)
+                    if (this.new_ping == true && (answer & 192) == 64)
                     {
-                        if (((int)num3 & 2) != 0)
+                        if ((answer & 2) != 0)
                         {
-                            res_default = GEnum0.const_15;
-                            throw new GException0(GEnum0.const_15);
+                            res_default = FiscalStatusCode.Status110;
+                            throw new TremolException(FiscalStatusCode.Status110);
                         }
-                        if (((int)num3 & 1) != 0 && ping_code == BUSY)
+                        if ((answer & 1) != 0 && ping_code == BUSY)
                         {
-                            res_default = GEnum0.const_10;
+                            res_default = FiscalStatusCode.Status10A;
                         }
                         else
                         {
-                            if (((int)num3 & 2) == 0)
+                            if ((answer & 2) == 0)
                             {
-                                return GEnum0.const_0;
+                                return FiscalStatusCode.None;
                             }
-                            res_default = GEnum0.const_15;
+                            res_default = FiscalStatusCode.Status110;
                         }
                     }
-                    if (num3 == OUTOFPAPER)
+                    if (answer == OUTOFPAPER)
                     {
-                        res_default = GEnum0.const_15;
+                        res_default = FiscalStatusCode.Status110;
                     }
                     // If the byte equals the ping byte that was sent, it is treated as the line
-                    // echoing the request back, and the result is const_13.
-                    if (num3 == (int)num)
+                    // echoing the request back, and the result is Status10E.
+                    if (answer == sentPing)
                     {
                         if (throw_exception)
                         {
-                            throw new GException0(GEnum0.const_13);
+                            throw new TremolException(FiscalStatusCode.Status10E);
                         }
-                        return GEnum0.const_13;
+                        return FiscalStatusCode.Status10E;
                     }
                 }
                 else
                 {
-                    return GEnum0.const_0;
+                    return FiscalStatusCode.None;
                 }
             }
-            if (res_default != GEnum0.const_0)
+            if (res_default != FiscalStatusCode.None)
             {
-                GException0.genum0_0 = res_default;
+                TremolException.LastError = res_default;
             }
             if (throw_exception)
             {
-                throw new GException0(res_default);
+                throw new TremolException(res_default);
             }
             return res_default;
         }
@@ -2361,7 +2360,7 @@ namespace FiscalNetMd.FiscalDriver
         public async Task<bool> WaitIfBusy(int timeout, bool throw_exception)
         {
 
-            DateTime dateTime = DateTime.Now.AddMilliseconds((double)timeout);
+            DateTime dateTime = DateTime.Now.AddMilliseconds(timeout);
             do
             {
                 if (!await IsPrinterBusy())
@@ -2373,16 +2372,16 @@ namespace FiscalNetMd.FiscalDriver
             while ((timeout < 0) ? true : (DateTime.Now.CompareTo(dateTime) < 0));
             if (throw_exception)
             {
-                throw new GException0(GEnum0.const_12);
+                throw new TremolException(FiscalStatusCode.Status10D);
             }
             return true;
         }
 
         public async Task<bool> IsPrinterBusy()
         {
-            // Uses BUSY (5) as the ping code, so only the const_10 result means busy. Every other
+            // Uses BUSY (5) as the ping code, so only the Status10A result means busy. Every other
             // outcome counts as not busy.
-            return (await this.Ping(5, GEnum0.const_10, this.ping_retries, false) == GEnum0.const_10);
+            return (await this.Ping(BUSY, FiscalStatusCode.Status10A, this.ping_retries, false) == FiscalStatusCode.Status10A);
         }
         public async Task ReportDaily(bool zero, bool extended)
         {
@@ -2596,27 +2595,27 @@ namespace FiscalNetMd.FiscalDriver
             }
             if (tmp3.Length > 255)
             {
-                throw new GException0(0x106);
+                throw new TremolException(FiscalStatusCode.Status106);
             }
             object[] arg = new object[] { 'Q', PrintType, Lenght, tmp3 };
             await this.SendCommand(true, "{0}P;{1};{2};{3}", arg);
         }
 
-        public async void PrintText(string text, GEnum2 align)
+        public async void PrintText(string text, TextLineAlignment align)
         {
             string string0 = string.Empty;
-            if (align == GEnum2.Center)
+            if (align == TextLineAlignment.Center)
             {
                 // Centres the text by left padding. With a width of 38, a 10-character text gets
                 // 14 leading spaces.
                 int length = text.Length + (TextLineWidth - text.Length) / 2;
                 string0 = text.PadLeft(length, ' ');
             }
-            else if (align == GEnum2.Right)
+            else if (align == TextLineAlignment.Right)
             {
                 string0 = text.PadLeft(TextLineWidth, ' ');
             }
-            else if (align == GEnum2.Left)
+            else if (align == TextLineAlignment.Left)
             {
                 string0 = text;
             }
@@ -2651,7 +2650,7 @@ namespace FiscalNetMd.FiscalDriver
                     (DiscAddP <= 999)
                     )))
                 {
-                    throw new GException0(GEnum0.const_2);
+                    throw new TremolException(FiscalStatusCode.Status101);
                 }
                 string command = string.Format("1{0};{1};{2}", fix_len(NamePLU, 36), OptionVATClass, FormatAmount(Price));
                 // A quantity of 1 is left out. Any other quantity is appended after '*' with up to

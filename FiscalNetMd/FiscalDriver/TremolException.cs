@@ -3,35 +3,9 @@ using System;
 namespace FiscalNetMd.FiscalDriver
 {
     /// <summary>
-    /// Driver error codes; each value is the FiscalStatusCode with the same position.
-    /// </summary>
-    public enum GEnum0
-    {
-        const_0 = 0,
-        const_1 = 0x100,
-        const_2 = 0x101,
-        const_3 = 0x102,
-        const_4 = 0x103,
-        const_5 = 0x104,
-        const_6 = 0x105,
-        const_7 = 0x106,
-        const_8 = 0x107,
-        const_9 = 0x109,
-        const_10 = 0x10A,
-        const_11 = 0x10B,
-        const_12 = 0x10D,
-        const_13 = 0x10E,
-        const_14 = 0x10F,
-        const_15 = 0x110,
-        const_16 = 0x111,
-        const_17 = 0x112,
-        const_18 = 0x113
-    }
-
-    /// <summary>
     /// Alignment of a printed text line.
     /// </summary>
-    public enum GEnum2
+    public enum TextLineAlignment
     {
         Left,
         Center,
@@ -40,14 +14,14 @@ namespace FiscalNetMd.FiscalDriver
 
     /// <summary>
     /// Error of the Tremol driver. Codes below 0x100 are the status byte the device answered
-    /// (high nibble the device state, low nibble the command error); the others are GEnum0 values.
+    /// (high nibble the device state, low nibble the command error); the others are FiscalStatusCode values.
     /// </summary>
-    public class GException0 : Exception
+    public class TremolException : Exception
     {
         /// <summary>
-        /// Last error code raised by the driver, reset to const_0 after a good command.
+        /// Last error code raised by the driver, reset to None after a good command.
         /// </summary>
-        public static GEnum0 genum0_0 = GEnum0.const_0;
+        public static FiscalStatusCode LastError = FiscalStatusCode.None;
 
         static readonly string[] stareCasa =
         {
@@ -67,16 +41,16 @@ namespace FiscalNetMd.FiscalDriver
 
         public int Code { get; }
 
-        public GException0(int code) : base(Mesaj(code))
+        public TremolException(int code) : base(Mesaj(code))
         {
             Code = code;
         }
 
-        public GException0(GEnum0 code) : this((int)code)
+        public TremolException(FiscalStatusCode code) : this((int)code)
         {
         }
 
-        public GException0(GEnum0 code, Exception innerException) : base(Mesaj((int)code) + " " + innerException.Message, innerException)
+        public TremolException(FiscalStatusCode code, Exception innerException) : base(Mesaj((int)code) + " " + innerException.Message, innerException)
         {
             Code = (int)code;
         }
@@ -87,22 +61,22 @@ namespace FiscalNetMd.FiscalDriver
             {
                 return (stareCasa[code >> 4] + " " + eroareComanda[code & 0xF]).Trim();
             }
-            switch ((GEnum0)code)
+            switch ((FiscalStatusCode)code)
             {
-                case GEnum0.const_1: return "Eroare de comunicatie cu casa de marcat";
-                case GEnum0.const_2: return "Valoare in afara limitelor";
-                case GEnum0.const_3: return "Casa de marcat nu raspunde (timeout)";
-                case GEnum0.const_4: return "Casa de marcat a refuzat comanda (NACK)";
-                case GEnum0.const_5: return "Suma de control gresita in raspuns";
-                case GEnum0.const_6: return "Raspuns prea lung";
-                case GEnum0.const_7: return "Raspuns gresit de la casa de marcat";
-                case GEnum0.const_8: return "Casa de marcat cere repetarea comenzii prea des";
-                case GEnum0.const_10: return "Casa de marcat este ocupata";
-                case GEnum0.const_11: return "Raspunsul nu corespunde comenzii";
-                case GEnum0.const_12: return "Casa de marcat a ramas ocupata prea mult timp";
-                case GEnum0.const_13: return "Ecou in loc de raspuns";
-                case GEnum0.const_14: return "Nu exista conexiune cu casa de marcat";
-                case GEnum0.const_15: return "Casa de marcat: lipsa hartie sau eroare";
+                case FiscalStatusCode.Status100: return "Eroare de comunicatie cu casa de marcat";
+                case FiscalStatusCode.Status101: return "Valoare in afara limitelor";
+                case FiscalStatusCode.Status102: return "Casa de marcat nu raspunde (timeout)";
+                case FiscalStatusCode.Status103: return "Casa de marcat a refuzat comanda (NACK)";
+                case FiscalStatusCode.Status104: return "Suma de control gresita in raspuns";
+                case FiscalStatusCode.Status105: return "Raspuns prea lung";
+                case FiscalStatusCode.Status106: return "Raspuns gresit de la casa de marcat";
+                case FiscalStatusCode.Status107: return "Casa de marcat cere repetarea comenzii prea des";
+                case FiscalStatusCode.Status10A: return "Casa de marcat este ocupata";
+                case FiscalStatusCode.Status10B: return "Raspunsul nu corespunde comenzii";
+                case FiscalStatusCode.Status10D: return "Casa de marcat a ramas ocupata prea mult timp";
+                case FiscalStatusCode.Status10E: return "Ecou in loc de raspuns";
+                case FiscalStatusCode.Status10F: return "Nu exista conexiune cu casa de marcat";
+                case FiscalStatusCode.Status110: return "Casa de marcat: lipsa hartie sau eroare";
                 default: return "Eroare casa de marcat 0x" + code.ToString("X");
             }
         }
