@@ -120,7 +120,7 @@ namespace FiscalNetMd.FiscalDriver
                     {
                         if (receipt.ReceiptLines != null && receipt.ReceiptLines.Count > 0)
                         {
-                            string reprintReportNo = "";
+                            string codFiscal = "";
                             // The first pass only looks for the receipt kind. Any FiscalCode or
                             // Storno line turns the whole receipt into a storno receipt, wherever
                             // that line appears.
@@ -128,7 +128,7 @@ namespace FiscalNetMd.FiscalDriver
                             {
                                 if (receiptLine.RType == "FiscalCode")
                                 {
-                                    reprintReportNo = receiptLine.Article;
+                                    codFiscal = receiptLine.Article;
                                     currentLine = receiptLine.LineNumber;
                                     currentLineSource = receiptLine.LineSource;
                                     if (receiptLine.StrR1 != null)
@@ -150,7 +150,7 @@ namespace FiscalNetMd.FiscalDriver
 
                             // A receipt is an ordinary fiscal receipt only when it has no
                             // FiscalCode article and no Storno line.
-                            if (reprintReportNo == "" && !storno)
+                            if (codFiscal == "" && !storno)
                             {
                                 try
                                 {
@@ -316,8 +316,8 @@ namespace FiscalNetMd.FiscalDriver
                                     {
                                         try
                                         {
-                                            string item1 = receiptLine.Article;
-                                            OperationResult resultLineText = await PrintText(item1);
+                                            string lineText = receiptLine.Article;
+                                            OperationResult resultLineText = await PrintText(lineText);
                                             if (!resultLineText.Succeded)
                                             {
                                                 throw new Exception(resultLineText.ResultInfo);
@@ -510,15 +510,15 @@ namespace FiscalNetMd.FiscalDriver
                                                     }
                                                     else
                                                     {
-                                                        decimal cashAmount = paymentLine.Amount;
+                                                        decimal amount = paymentLine.Amount;
                                                         // A non-cash overpayment within
                                                         // DiferentaInchidereBon is cut to the remaining sum,
                                                         // and a larger overpayment fails the receipt. For
                                                         // example, with 10.00 due and a 0.05 tolerance, a
                                                         // card payment of 10.03 is sent as 10.00.
-                                                        if (cashAmount > sumaRamasa)
+                                                        if (amount > sumaRamasa)
                                                         {
-                                                            if ((cashAmount - sumaRamasa) > AppSettings.DiferentaInchidereBon)
+                                                            if ((amount - sumaRamasa) > AppSettings.DiferentaInchidereBon)
                                                             {
                                                                 receiptResult.Succeded = false;
                                                                 receiptResult.ErrorCode = CommonMelvavelErrors.DiferentaBonInchidereFortata.ErrorCode;
@@ -529,16 +529,16 @@ namespace FiscalNetMd.FiscalDriver
                                                             }
                                                             else
                                                             {
-                                                                cashAmount = sumaRamasa;
+                                                                amount = sumaRamasa;
                                                             }
                                                         }
                                                         // The amount is formatted as 0.00 with '.' as the
                                                         // decimal separator, whatever the culture, because
                                                         // the device expects a dot.
-                                                        await this.SendCommand(true, "5" + paymentCommand + ";0;" + cashAmount.ToString("0.00").Replace(",", ".") + ";1");                                                        
+                                                        await this.SendCommand(true, "5" + paymentCommand + ";0;" + amount.ToString("0.00").Replace(",", ".") + ";1");                                                        
                                                         if (paymentLine.Amount <= sumaRamasa)
                                                         {
-                                                            sumaRamasa = sumaRamasa - cashAmount;
+                                                            sumaRamasa = sumaRamasa - amount;
                                                         }
                                                         else
                                                         {
@@ -704,10 +704,10 @@ namespace FiscalNetMd.FiscalDriver
                                                     }
                                                     else
                                                     {
-                                                        decimal cashAmount = paymentLine.Amount;
-                                                        if (cashAmount > sumaRamasa)
+                                                        decimal amount = paymentLine.Amount;
+                                                        if (amount > sumaRamasa)
                                                         {
-                                                            if ((cashAmount - sumaRamasa) > AppSettings.DiferentaInchidereBon)
+                                                            if ((amount - sumaRamasa) > AppSettings.DiferentaInchidereBon)
                                                             {
                                                                 receiptResult.Succeded = false;
                                                                 receiptResult.ErrorCode = CommonMelvavelErrors.DiferentaBonInchidereFortata.ErrorCode;
@@ -718,14 +718,14 @@ namespace FiscalNetMd.FiscalDriver
                                                             }
                                                             else
                                                             {
-                                                                cashAmount = sumaRamasa;
+                                                                amount = sumaRamasa;
                                                             }
 
                                                         }
-                                                        await this.SendCommand(true, "5" + paymentCommand + ";0;" + cashAmount.ToString("0.00").Replace(",", ".") + ";1");                                                        
+                                                        await this.SendCommand(true, "5" + paymentCommand + ";0;" + amount.ToString("0.00").Replace(",", ".") + ";1");                                                        
                                                         if (paymentLine.Amount <= sumaRamasa)
                                                         {
-                                                            sumaRamasa = sumaRamasa - cashAmount;
+                                                            sumaRamasa = sumaRamasa - amount;
                                                         }
                                                         else
                                                         {
@@ -1062,16 +1062,16 @@ namespace FiscalNetMd.FiscalDriver
                                 {
                                     if (operationResult.Succeded)
                                     {
-                                        string item1 = receiptLine.Article;
+                                        string lineText = receiptLine.Article;
                                         // Each text line is cut to 42 characters and padded with
                                         // spaces to 64. PrintText then fixes it to TextLineWidth.
-                                        if (item1.Length > 42)
+                                        if (lineText.Length > 42)
                                         {
-                                            item1 = item1.Substring(0, 42);
+                                            lineText = lineText.Substring(0, 42);
                                         }
                                         string spatii = "                                                                ";
-                                        item1 = item1 + spatii.Substring(0, spatii.Length - item1.Length);
-                                        OperationResult resultLineText = await PrintText(item1);
+                                        lineText = lineText + spatii.Substring(0, spatii.Length - lineText.Length);
+                                        OperationResult resultLineText = await PrintText(lineText);
                                         if (!resultLineText.Succeded)
                                         {
                                             operationResult = resultLineText;
@@ -1573,11 +1573,11 @@ namespace FiscalNetMd.FiscalDriver
         }
         private void checkSha(byte[] read_hash, byte[] calc_hash)
         {
-            string str = BitConverter.ToString(calc_hash).Replace("-", "");
-            string str1 = BitConverter.ToString(read_hash).Replace("-", "");
-            if (str != str1)
+            string calculatedHash = BitConverter.ToString(calc_hash).Replace("-", "");
+            string receiptHash = BitConverter.ToString(read_hash).Replace("-", "");
+            if (calculatedHash != receiptHash)
             {
-                throw new Exception(string.Concat(new string[] { "Wrong hash on receipt", "!\n\n", "Calculated hash", ":\n", str, "\n", "Receipt hash", ":\n", str1 }));
+                throw new Exception(string.Concat(new string[] { "Wrong hash on receipt", "!\n\n", "Calculated hash", ":\n", calculatedHash, "\n", "Receipt hash", ":\n", receiptHash }));
             }
         }
         /// <summary>
@@ -1619,17 +1619,17 @@ namespace FiscalNetMd.FiscalDriver
         /// </summary>
         public int FaraZero(string value)
         {
-            int result1 = 0;
+            int result = 0;
             try
             {
-                result1 = int.Parse(value);
+                result = int.Parse(value);
             }
             catch (Exception e)
             {
 
             }
 
-            return result1;
+            return result;
         }
 
         private static string FormatNumber(decimal value, int decimals)
@@ -2390,8 +2390,8 @@ namespace FiscalNetMd.FiscalDriver
 
         private string ToUnicode(byte[] data)
         {
-            StringBuilder builder1 = new StringBuilder(data.Length);
-            int[] numArray1 = new int[] { 0x402, 0x80, 0x403, 0x81, 0x201a, 130, 0x453, 0x83, 0x201e, 0x84, 0x2026, 0x85, 0x2020, 0x86, 0x2021, 0x87, 0x20ac,
+            StringBuilder builder = new StringBuilder(data.Length);
+            int[] cyrillicMap = new int[] { 0x402, 0x80, 0x403, 0x81, 0x201a, 130, 0x453, 0x83, 0x201e, 0x84, 0x2026, 0x85, 0x2020, 0x86, 0x2021, 0x87, 0x20ac,
                 136, 0x2030, 0x89, 0x409, 0x8a, 0x2039, 0x8b, 0x40a, 140, 0x40c, 0x8d, 0x40b, 0x8e, 0x40f, 0x8f, 0x452, 0x90, 0x2018, 0x91, 0x2019, 0x92, 0x201c,
                 0x93, 0x201d, 0x94, 0x2022, 0x95, 0x2013, 150, 0x2014, 0x97, 0x2122, 0x99, 0x459, 0x9a, 0x203a, 0x9b, 0x45a, 0x9c, 0x45c, 0x9d, 0x45b, 0x9e, 0x45f,
                 0x9f, 160, 160, 0x40e, 0xa1, 0x45e, 0xa2, 0x408, 0xa3, 0xa4, 0xa4, 0x490, 0xa5, 0xa6, 0xa6, 0xa7, 0xa7, 0x401, 0xa8, 0xa9, 0xa9, 0x404, 0xaa,
@@ -2404,35 +2404,35 @@ namespace FiscalNetMd.FiscalDriver
                 0xf2, 0x443, 0xf3, 0x444, 0xf4, 0x445, 0xf5, 0x446, 0xf6, 0x447, 0xf7, 0x448, 0xf8, 0x449, 0xf9, 0x44a, 250, 0x44b, 0xfb, 0x44c, 0xfc, 0x44d,
                 0xfd, 0x44e, 0xfe, 0x44f, 0xff
             };
-            int num1 = 0x4e2;
-            for (int num2 = 0; num2 < data.Length; num2++)
+            int codePage = 0x4e2;
+            for (int i = 0; i < data.Length; i++)
             {
-                char ch1 = (char)(data[num2] & 0xff);
-                if (ch1 < '\x0080')
+                char ch = (char)(data[i] & 0xff);
+                if (ch < '\x0080')
                 {
-                    builder1.Append(ch1);
+                    builder.Append(ch);
                     continue;
                 }
-                if (num1 != 0x4e3)
+                if (codePage != 0x4e3)
                 {
-                    builder1.Append(ch1);
+                    builder.Append(ch);
                     continue;
                 }
-                for (int num3 = 0; num3 < numArray1.Length; num3 += 2)
+                for (int j = 0; j < cyrillicMap.Length; j += 2)
                 {
-                    if (numArray1[num3 + 1] != ch1)
+                    if (cyrillicMap[j + 1] != ch)
                     {
                         continue;
                     }
-                    builder1.Append((char)numArray1[num3]);
+                    builder.Append((char)cyrillicMap[j]);
                     break;
                 }
             }
-            return builder1.ToString();
+            return builder.ToString();
         }
         private byte[] ToAnsi(string str)
         {
-            int[] numArray1 = new int[] { 0x402, 0x80, 0x403, 0x81, 0x201a, 130, 0x453, 0x83, 0x201e, 0x84, 0x2026, 0x85, 0x2020, 0x86, 0x2021, 0x87, 0x20ac,
+            int[] cyrillicMap = new int[] { 0x402, 0x80, 0x403, 0x81, 0x201a, 130, 0x453, 0x83, 0x201e, 0x84, 0x2026, 0x85, 0x2020, 0x86, 0x2021, 0x87, 0x20ac,
                 136, 0x2030, 0x89, 0x409, 0x8a, 0x2039, 0x8b, 0x40a, 140, 0x40c, 0x8d, 0x40b, 0x8e, 0x40f, 0x8f, 0x452, 0x90, 0x2018, 0x91, 0x2019, 0x92, 0x201c,
                 0x93, 0x201d, 0x94, 0x2022, 0x95, 0x2013, 150, 0x2014, 0x97, 0x2122, 0x99, 0x459, 0x9a, 0x203a, 0x9b, 0x45a, 0x9c, 0x45c, 0x9d, 0x45b, 0x9e, 0x45f,
                 0x9f, 160, 160, 0x40e, 0xa1, 0x45e, 0xa2, 0x408, 0xa3, 0xa4, 0xa4, 0x490, 0xa5, 0xa6, 0xa6, 0xa7, 0xa7, 0x401, 0xa8, 0xa9, 0xa9, 0x404, 0xaa,
@@ -2445,37 +2445,37 @@ namespace FiscalNetMd.FiscalDriver
                 0xf2, 0x443, 0xf3, 0x444, 0xf4, 0x445, 0xf5, 0x446, 0xf6, 0x447, 0xf7, 0x448, 0xf8, 0x449, 0xf9, 0x44a, 250, 0x44b, 0xfb, 0x44c, 0xfc, 0x44d,
                 0xfd, 0x44e, 0xfe, 0x44f, 0xff
             };
-            int num1 = 0x4e2;
+            int codePage = 0x4e2;
             if (str == null)
             {
                 return null;
             }
-            byte[] buffer1 = new byte[str.Length];
-            for (int num2 = 0; num2 < str.Length; num2++)
+            byte[] buffer = new byte[str.Length];
+            for (int i = 0; i < str.Length; i++)
             {
-                char ch1 = str[num2];
-                buffer1[num2] = (byte)ch1;
-                if (ch1 >= '\x0080')
+                char ch = str[i];
+                buffer[i] = (byte)ch;
+                if (ch >= '\x0080')
                 {
-                    if (num1 != 0x4e3)
+                    if (codePage != 0x4e3)
                     {
-                        buffer1[num2] = (byte)ch1;
+                        buffer[i] = (byte)ch;
                     }
                     else
                     {
-                        for (int num3 = 0; num3 < numArray1.Length; num3 += 2)
+                        for (int j = 0; j < cyrillicMap.Length; j += 2)
                         {
-                            if (numArray1[num3] != ch1)
+                            if (cyrillicMap[j] != ch)
                             {
                                 continue;
                             }
-                            buffer1[num2] = (byte)numArray1[num3 + 1];
+                            buffer[i] = (byte)cyrillicMap[j + 1];
                             break;
                         }
                     }
                 }
             }
-            return buffer1;
+            return buffer;
         }
 
         /// <summary>
@@ -2484,13 +2484,13 @@ namespace FiscalNetMd.FiscalDriver
         /// </summary>
         private static byte[] CalCheckSum(byte[] _packetData, int _packetLength)
         {
-            byte result1 = 0;
+            byte crc = 0;
             for (int i = 0; i < _packetLength; i++)
             {
-                result1 = (byte)(result1 ^ _packetData[i]);
+                crc = (byte)(crc ^ _packetData[i]);
             }
             byte[] x = new byte[1];
-            x[0] = result1;
+            x[0] = crc;
             byte[] y = new byte[2];
             string hex = BitConverter.ToString(x);
             y[0] = Convert.ToByte("3" + hex.ToCharArray()[0].ToString(), 16);
@@ -2586,40 +2586,40 @@ namespace FiscalNetMd.FiscalDriver
                     PrintType = "5";
                     break;
             }
-            string tmp3 = Data;
+            string paddedData = Data;
             // The data is padded with spaces to 100 characters, so the argument is never shorter
             // than 100.
             for (int j = 0; j <= 99 - Data.Length; j++)
             {
-                tmp3 += " ";
+                paddedData += " ";
             }
-            if (tmp3.Length > 255)
+            if (paddedData.Length > 255)
             {
                 throw new TremolException(FiscalStatusCode.Status106);
             }
-            object[] arg = new object[] { 'Q', PrintType, Lenght, tmp3 };
+            object[] arg = new object[] { 'Q', PrintType, Lenght, paddedData };
             await this.SendCommand(true, "{0}P;{1};{2};{3}", arg);
         }
 
         public async void PrintText(string text, TextLineAlignment align)
         {
-            string string0 = string.Empty;
+            string alignedText = string.Empty;
             if (align == TextLineAlignment.Center)
             {
                 // Centres the text by left padding. With a width of 38, a 10-character text gets
                 // 14 leading spaces.
                 int length = text.Length + (TextLineWidth - text.Length) / 2;
-                string0 = text.PadLeft(length, ' ');
+                alignedText = text.PadLeft(length, ' ');
             }
             else if (align == TextLineAlignment.Right)
             {
-                string0 = text.PadLeft(TextLineWidth, ' ');
+                alignedText = text.PadLeft(TextLineWidth, ' ');
             }
             else if (align == TextLineAlignment.Left)
             {
-                string0 = text;
+                alignedText = text;
             }
-            await this.PrintText(string0);
+            await this.PrintText(alignedText);
         }
 
         private async Task<OperationResult> PrintText(string Text)
@@ -2686,16 +2686,16 @@ namespace FiscalNetMd.FiscalDriver
             if (flag == 1)
             {
                 string dt = date.ToString("ddMMyy");
-                var out1 = await this.SendCommandGetArray("Z1;" + dt);
+                var reply = await this.SendCommandGetArray("Z1;" + dt);
                 // The Z number is the second field of the reply. The first field is the one that
                 // follows the command letter.
-                return out1[1];
+                return reply[1];
             }
             else if (flag == 2)
             {
                 string dt = date.ToString("ddMMyy");
-                var out1 = await this.SendCommandGetArray("Z2;" + dt);
-                return out1[1];
+                var reply = await this.SendCommandGetArray("Z2;" + dt);
+                return reply[1];
             }
             else
             {
