@@ -4,6 +4,7 @@ using System.Linq;
 using FiscalNetMd.Models;
 using AltaVo;
 using FiscalNetMd.Interfaces;
+using FiscalNetMd.Services;
 using FiscalNetMd.Utils;
 using System.Threading.Tasks;
 using System.IO;
@@ -1277,14 +1278,14 @@ namespace FiscalNetMd.FiscalDriver
         {
             List<byte> dataByte = new List<byte>();
             int line;
-            List<byte> temp2 = new List<byte>();
+            List<byte> headerBytes = new List<byte>();
             // The header line, which ends with a 10, holds the total byte count and the page
             // count separated by ';'. It is acknowledged with "OK\r\n".
             while (true)
             {
-                if ((line = await melvavelConnection.ReadByte()) != 10)
+                if ((line = await melvavelConnection.ReadByte()) != ETX)
                 {
-                    temp2.Add((byte)line);
+                    headerBytes.Add((byte)line);
                     Console.Write(line);
                     Console.Write(' ');
                     continue;
@@ -1294,11 +1295,11 @@ namespace FiscalNetMd.FiscalDriver
             byte[] arr = Encoding.ASCII.GetBytes("OK\r\n");
             melvavelConnection.Write(arr);
 
-            string[] resPage = Encoding.ASCII.GetString(temp2.ToArray()).Split(new char[] { ';' });
+            string[] resPage = Encoding.ASCII.GetString(headerBytes.ToArray()).Split(new char[] { ';' });
             int nrTotal = int.Parse(resPage[0]);
             int countTotal = int.Parse(resPage[1].Trim());
             Crc16 crc16 = new Crc16();
-            DateTime dt0 = DateTime.Now;
+            DateTime lastPageTime = DateTime.Now;
             while (true)
             {
                 if (dataByte.Count >= nrTotal)
@@ -1306,32 +1307,32 @@ namespace FiscalNetMd.FiscalDriver
                     break;
                 }
                 int l = await melvavelConnection.ReadByte();
-                int count = (int)l;
+                int lengthLow = l;
                 l = await melvavelConnection.ReadByte();
                 // Each page starts with a 2-byte little-endian length. A low byte of 0x10 and
                 // a high byte of 0x01 give 256 + 16 = 272.
-                int countpag = (l << 8) + count;
-                while ((DateTime.Now - dt0).TotalMilliseconds < 30000)
+                int pageLength = (l << 8) + lengthLow;
+                while ((DateTime.Now - lastPageTime).TotalMilliseconds < 30000)
                 {
                     // Waits until the page data and its two CRC bytes have all arrived. There
                     // is a 30 s limit since the last accepted page.
-                    if (melvavelConnection.Avaible() >= countpag + 2)
+                    if (melvavelConnection.Avaible() >= pageLength + 2)
                     {
-                        byte[] temp3 = new byte[countpag];
-                        melvavelConnection.Read(temp3, 0, temp3.Length);
+                        byte[] page = new byte[pageLength];
+                        melvavelConnection.Read(page, 0, page.Length);
 
                         l = await melvavelConnection.ReadByte();
-                        int crc1 = (int)l;
+                        int crcLow = l;
                         l = await melvavelConnection.ReadByte();
-                        byte[] computedHash0 = crc16.ComputeHash(temp3);
+                        byte[] computedCrc = crc16.ComputeHash(page);
                         // The page is kept and acknowledged only when both CRC bytes match. A
                         // page that does not match is not acknowledged.
-                        if (crc1 == (int)computedHash0[0] && l == (int)computedHash0[1])
+                        if (crcLow == computedCrc[0] && l == computedCrc[1])
                         {
-                            dataByte.AddRange(temp3);
+                            dataByte.AddRange(page);
                             arr = Encoding.ASCII.GetBytes("OK\r\n");
                             melvavelConnection.Write(arr);
-                            dt0 = DateTime.Now;
+                            lastPageTime = DateTime.Now;
                             break;
                         }
                     }
@@ -1339,7 +1340,7 @@ namespace FiscalNetMd.FiscalDriver
                     {
                         Thread.Sleep(50);
                     }
-                    if ((DateTime.Now - dt0).TotalMilliseconds >= 30000)
+                    if ((DateTime.Now - lastPageTime).TotalMilliseconds >= 30000)
                     {
                         throw new TremolException(FiscalStatusCode.Status102);
                     }
@@ -1437,7 +1438,7 @@ namespace FiscalNetMd.FiscalDriver
         {
             OperationResult result = new OperationResult(true, "", "", null);
 
-            if (param == 1)
+            if (param == FiscalDevice.InfoDevice)
             {
                 try
                 {
@@ -1465,7 +1466,7 @@ namespace FiscalNetMd.FiscalDriver
 
                 }
             }
-            if (param == 3)
+            if (param == FiscalDevice.InfoFiscalCode)
             {
                 try
                 {

@@ -1,6 +1,7 @@
 using AltaVo.Models;
 
 using FiscalNetMd.Models;
+using FiscalNetMd.Services;
 
 using Newtonsoft.Json;
 
@@ -41,25 +42,24 @@ namespace FiscalNetMd.WebServices
 
                     Receipt receipt = AppMethods.GetBonFromTxt(ReceitList);
 
-                    OperationResult operationResult1 = new OperationResult(false,"","");
-                    operationResult1 = await Interpretare(receipt);
-                    if (operationResult1.Succeded == true)
+                    OperationResult operationResult = await Interpretare(receipt);
+                    if (operationResult.Succeded == true)
                     {
-                        ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = true, ReceiptNumber = operationResult1.ResultInfo.Replace(" ", ""), ErrorCode = "", ErrorInfo = "" });
+                        ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = true, ReceiptNumber = operationResult.ResultInfo.Replace(" ", ""), ErrorCode = "", ErrorInfo = "" });
                         AppSettings.Logs.Add(new LogModel(Color.Black, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                     }
-                    if (operationResult1.Succeded == false)
+                    if (operationResult.Succeded == false)
                     {
-                        if (operationResult1.MelvavelErrors.Count > 0)
+                        if (operationResult.MelvavelErrors.Count > 0)
                         {
-                            MelvavelError melvavelError = (MelvavelError)operationResult1.MelvavelErrors[0];
+                            MelvavelError melvavelError = (MelvavelError)operationResult.MelvavelErrors[0];
                             ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = melvavelError.ErrorCode, ErrorInfo = melvavelError.ErrorInfo + " " + melvavelError.ErrorObservation });
                             AppSettings.Logs.Add(new LogModel(Color.Red, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                         }
-                        if (operationResult1.MelvavelErrors.Count == 0)
+                        if (operationResult.MelvavelErrors.Count == 0)
                         {
                            
-                            ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = operationResult1.ErrorCode, ErrorInfo = operationResult1.ResultInfo });
+                            ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = operationResult.ErrorCode, ErrorInfo = operationResult.ResultInfo });
                             AppSettings.Logs.Add(new LogModel(Color.Red, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                         }
                     }
@@ -110,25 +110,24 @@ namespace FiscalNetMd.WebServices
 
                     Receipt receipt = AppMethods.GetBonFromTxt(ReceitList);
 
-                    OperationResult operationResult1 = new OperationResult(false, "", "");
-                    operationResult1 = await Interpretare(receipt);
-                    if (operationResult1.Succeded == true)
+                    OperationResult operationResult = await Interpretare(receipt);
+                    if (operationResult.Succeded == true)
                     {
-                        ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = true, ReceiptNumber = operationResult1.ResultInfo.Replace(" ", ""), ErrorCode = "", ErrorInfo = "" });
+                        ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = true, ReceiptNumber = operationResult.ResultInfo.Replace(" ", ""), ErrorCode = "", ErrorInfo = "" });
                         AppSettings.Logs.Add(new LogModel(Color.Black, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                     }
-                    if (operationResult1.Succeded == false)
+                    if (operationResult.Succeded == false)
                     {
-                        if (operationResult1.MelvavelErrors.Count > 0)
+                        if (operationResult.MelvavelErrors.Count > 0)
                         {
-                            MelvavelError melvavelError = (MelvavelError)operationResult1.MelvavelErrors[0];
+                            MelvavelError melvavelError = (MelvavelError)operationResult.MelvavelErrors[0];
                             ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = melvavelError.ErrorCode, ErrorInfo = melvavelError.ErrorInfo + " " + melvavelError.ErrorObservation });
                             AppSettings.Logs.Add(new LogModel(Color.Red, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                         }
-                        if (operationResult1.MelvavelErrors.Count == 0)
+                        if (operationResult.MelvavelErrors.Count == 0)
                         {
 
-                            ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = operationResult1.ErrorCode, ErrorInfo = operationResult1.ResultInfo });
+                            ResponseString = JsonConvert.SerializeObject(new ApiResponse { ReceiptStatus = false, ReceiptNumber = "", ErrorCode = operationResult.ErrorCode, ErrorInfo = operationResult.ResultInfo });
                             AppSettings.Logs.Add(new LogModel(Color.Red, ResponseString.Replace("{", "").Replace("}", "").Replace(',', '\n').Replace("\"", ""), DateTime.Now, ReceitList));
                         }
                     }
@@ -208,7 +207,7 @@ namespace FiscalNetMd.WebServices
                     }
                     else if(line.RType=="Status")
                     {
-                        mOpr =await fiscalDriver.TestDriver(Convert.ToInt32(1));
+                        mOpr =await fiscalDriver.TestDriver(FiscalDevice.InfoDevice);
                         break;
 
                     }
