@@ -287,22 +287,22 @@ namespace FiscalNetMd
         /// </summary>
         public static async Task Permision()
         {
-            var siweaccessStorageWrite = await Permissions.RequestAsync<Permissions.StorageWrite>();
-            if (siweaccessStorageWrite != PermissionStatus.Granted)
+            var storageWriteStatus = await Permissions.RequestAsync<Permissions.StorageWrite>();
+            if (storageWriteStatus != PermissionStatus.Granted)
             {
                 await Application.Current.MainPage.DisplayAlert("Error", "No storage write permission!", "Ok");
                 Process.GetCurrentProcess().Kill();
             }
 
-            var siweaccessStorageRead = await Permissions.RequestAsync<Permissions.StorageRead>();
-            if (siweaccessStorageRead != PermissionStatus.Granted)
+            var storageReadStatus = await Permissions.RequestAsync<Permissions.StorageRead>();
+            if (storageReadStatus != PermissionStatus.Granted)
             {
                 await Application.Current.MainPage.DisplayAlert("Error", "No storage read permission!", "Ok");
                 Process.GetCurrentProcess().Kill();
             }
 
-            var siweaccesscamera = await Permissions.RequestAsync<Permissions.Camera>();
-            if (siweaccesscamera != PermissionStatus.Granted)
+            var cameraStatus = await Permissions.RequestAsync<Permissions.Camera>();
+            if (cameraStatus != PermissionStatus.Granted)
             {
                 await Application.Current.MainPage.DisplayAlert("Error", "No camera permission!", "Ok");
                 Process.GetCurrentProcess().Kill();
@@ -341,14 +341,14 @@ namespace FiscalNetMd
 
         public static async Task<PackageInfo> CheckUpdateStandalone()
         {
-            PackageInfo PInfo = null;
+            PackageInfo packageInfo = null;
             // The same path as DownloadAsync writes to: MainFolder + "/Update/".
             if (File.Exists(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk"))
             {
                 File.Delete(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk");
             }
             bool response = await DownloadAsync("https://updates.example/app/FiscalNet/" + AppSettings.DownloadUrlExtension + "/com.fendedex.fiscalnet.apk.pki", "com.fendedex.fiscalnet.apk.pki");
-            // PInfo stays null when the download fails or the file is missing, so callers must
+            // packageInfo stays null when the download fails or the file is missing, so callers must
             // treat null as "no update information".
             if (response == true && File.Exists(AppSettings.MainFolder + "/Update/com.fendedex.fiscalnet.apk.pki"))
             {
@@ -356,13 +356,13 @@ namespace FiscalNetMd
                 // Joins the first two lines of the downloaded file as "<version>^<mandatory>",
                 // e.g. "Version=2.1.0" and "Mandatory=1" become "2.1.0^1", whether the file ends
                 // its lines with LF or CRLF. A file without the second line gives "2.1.0^".
-                string stringEngine = lignes[0].Replace("Version=", "").Replace("\r", "") + "^" + (lignes.Length > 1 ? lignes[1].Replace("Mandatory=", "") : "");
-                PInfo = new PackageInfo
+                string version = lignes[0].Replace("Version=", "").Replace("\r", "") + "^" + (lignes.Length > 1 ? lignes[1].Replace("Mandatory=", "") : "");
+                packageInfo = new PackageInfo
                 {
-                    Version = stringEngine
+                    Version = version
                 };
             }
-            return PInfo;
+            return packageInfo;
         }
         static public async Task<bool> DownloadAsync(string Url, string name)
         {
@@ -376,11 +376,11 @@ namespace FiscalNetMd
                     response.EnsureSuccessStatusCode();
                     string result = await response.Content.ReadAsStringAsync();
                     // Only this byte array reaches the disk, written as received.
-                    byte[] xmlByteArray = await response.Content.ReadAsByteArrayAsync();
+                    byte[] fileBytes = await response.Content.ReadAsByteArrayAsync();
                     Stream content = await response.Content.ReadAsStreamAsync();
                     // Overwrites any earlier file of the same name in the Update folder. Any
                     // exception from the request or the write ends in the catch and returns false.
-                    File.WriteAllBytes(AppSettings.MainFolder + "/Update/" + name, xmlByteArray);
+                    File.WriteAllBytes(AppSettings.MainFolder + "/Update/" + name, fileBytes);
                 }
                 return true;
             }
@@ -430,7 +430,7 @@ namespace FiscalNetMd
                 client = new TcpClient(server, port);
 
                 // Get a client stream for reading and writing.
-                var networkAccessService = client.GetStream();
+                var stream = client.GetStream();
 
                 // Translate the passed message into ASCII and store it as a Byte array.
                 var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true };
@@ -450,13 +450,13 @@ namespace FiscalNetMd
                 Byte[] dataReceive = new byte[client.ReceiveBufferSize];
 
                 // Read the first batch of the TcpServer response bytes.
-                int byteCount = networkAccessService.Read(dataReceive, 0, client.ReceiveBufferSize);
+                int byteCount = stream.Read(dataReceive, 0, client.ReceiveBufferSize);
                 Console.WriteLine("Received : " + System.Text.Encoding.ASCII.GetString(dataReceive, 0, byteCount));
 
 
                 // Close everything.
                 writer.Close();
-                networkAccessService.Close();
+                stream.Close();
                 client.Close();
                 // Any failure to connect, write or read comes back as a
                 // "SocketException:"-prefixed string, not as a thrown exception, so callers must
@@ -487,7 +487,7 @@ namespace FiscalNetMd
             {
                 bool Validat = true;
                 string MesajEroare = "Eroare la validare bon";
-                char[] delimiterChars = { Convert.ToChar("^") };
+                char[] delimiterChars = { '^' };
                 receipt.ReceiptInfo = new ReceiptInfo() { Amount = 0 };
                 var receiptLines = new List<ReceiptLine>();
                 var receiptPayment = new List<ReceiptPayment>();
@@ -520,9 +520,9 @@ namespace FiscalNetMd
                         string[] liniesElemente = linie.Split(delimiterChars);
 
                         nume = liniesElemente[1];
-                        char[] MyChar = { ' ' };
-                        nume = nume.TrimStart(MyChar);
-                        nume = nume.TrimEnd(MyChar);
+                        char[] spaces = { ' ' };
+                        nume = nume.TrimStart(spaces);
+                        nume = nume.TrimEnd(spaces);
 
                         string pretString = liniesElemente[2];
                         if (Validat)
@@ -627,9 +627,9 @@ namespace FiscalNetMd
                         string[] liniesElemente = linie.Split(delimiterChars);
 
                         nume = liniesElemente[1];
-                        char[] MyChar = { ' ' };
-                        nume = nume.TrimStart(MyChar);
-                        nume = nume.TrimEnd(MyChar);
+                        char[] spaces = { ' ' };
+                        nume = nume.TrimStart(spaces);
+                        nume = nume.TrimEnd(spaces);
 
                         string pretString = liniesElemente[2];
                         if (Validat)
@@ -891,29 +891,29 @@ namespace FiscalNetMd
                         receiptLines.Add(recLine);
                     }
 
-                    //CB^COD RECOMANDAT^COD GESTIUNE^NUME GESTIUNE
-                    //CB^COD RECOMANDAT^COD GESTIUNE
-                    //CB^COD RECOMANDAT
+                    //CB^COD BARE^TIP COD^TIP DATE
+                    //CB^COD BARE^TIP COD
+                    //CB^COD BARE
                     if (linie.StartsWith("CB^"))
                     {
                         string[] liniesElemente = linie.Split(delimiterChars);
-                        string fc = liniesElemente[1];
-                        string gestiune = "";
-                        string nume = "";
+                        string barcode = liniesElemente[1];
+                        string barcodeType = "";
+                        string barcodeDataType = "";
                         if (liniesElemente.Length == 4)
                         {
-                            gestiune = liniesElemente[2];
-                            nume = liniesElemente[3];
+                            barcodeType = liniesElemente[2];
+                            barcodeDataType = liniesElemente[3];
                         }
                         if (liniesElemente.Length == 3)
                         {
-                            gestiune = liniesElemente[2];
+                            barcodeType = liniesElemente[2];
                         }
                         var recLine = new ReceiptLine();
                         recLine.RType = "BarCode";
-                        recLine.Article = fc.TrimEnd();
-                        recLine.StrR1 = gestiune.TrimEnd();
-                        recLine.StrR2 = nume.TrimEnd();
+                        recLine.Article = barcode.TrimEnd();
+                        recLine.StrR1 = barcodeType.TrimEnd();
+                        recLine.StrR2 = barcodeDataType.TrimEnd();
                         recLine.LineNumber = lineNr;
                         recLine.LineSource = linie;
                         receiptLines.Add(recLine);

@@ -87,46 +87,46 @@ namespace FiscalNetMd.Bindings
             PageChange = new Command(async (x) => {
                 // The command parameter must be a TabbItems; tapping the tab that is already
                 // active returns before anything is cleared.
-                TabbItems t = x as TabbItems;
-                var act = Pages.FirstOrDefault(y => y.Active);
-                if (act != null)
+                TabbItems tab = x as TabbItems;
+                var activeTab = Pages.FirstOrDefault(y => y.Active);
+                if (activeTab != null)
                 {
-                    if (act.Page == t.Page)
+                    if (activeTab.Page == tab.Page)
                         return;
                     // At most one tab is active: the old one is switched off before the new one is
                     // switched on.
-                    act.Active = false;
+                    activeTab.Active = false;
                 }
-                t.Active = true;
+                tab.Active = true;
                 // The old view is removed first, so the container only ever holds the current
                 // tab's view.
                 Page.LazyView.Children.Clear();
-             if (t.Page == typeof(HomeView))
+             if (tab.Page == typeof(HomeView))
                 {
-                    MyLazyView<HomeView> l = new MyLazyView<HomeView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-                    Page.LazyView.Children.Add(l);
-                    await l.LoadViewAsync();
+                    MyLazyView<HomeView> view = new MyLazyView<HomeView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+                    Page.LazyView.Children.Add(view);
+                    await view.LoadViewAsync();
                     Page.ForceLayout();
                 }
-                else if (t.Page == typeof(LogView))
+                else if (tab.Page == typeof(LogView))
                 {
-                    MyLazyView<LogView> l = new MyLazyView<LogView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-                    Page.LazyView.Children.Add(l);
-                    await l.LoadViewAsync();
+                    MyLazyView<LogView> view = new MyLazyView<LogView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+                    Page.LazyView.Children.Add(view);
+                    await view.LoadViewAsync();
                     Page.ForceLayout();
                 }
-                else if (t.Page == typeof(SettingView))
+                else if (tab.Page == typeof(SettingView))
                 {
-                    MyLazyView<SettingView> l = new MyLazyView<SettingView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-                    Page.LazyView.Children.Add(l);
-                    await l.LoadViewAsync();
+                    MyLazyView<SettingView> view = new MyLazyView<SettingView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+                    Page.LazyView.Children.Add(view);
+                    await view.LoadViewAsync();
                     Page.ForceLayout();
                 }
             });
             // Start-up load of the home view, since no tab tap has happened yet.
-            MyLazyView<HomeView> h = new MyLazyView<HomeView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
-            Page.LazyView.Children.Add(h);
-            await h.LoadViewAsync();
+            MyLazyView<HomeView> homeView = new MyLazyView<HomeView> { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+            Page.LazyView.Children.Add(homeView);
+            await homeView.LoadViewAsync();
             Page.ForceLayout();
         }
 

@@ -17,26 +17,24 @@ namespace FiscalNetMd.ViewModels
     {
         /// <summary>
         /// Opens with the range preset to the whole previous calendar month, for example on 15 Jan
-        /// 2024 it runs from 01/01/2023... rather 01/12/2023 to 31/12/2023.
+        /// 2024 it runs from 01/12/2023 to 31/12/2023.
         /// </summary>
         public ExportXml()
         {
             InitializeComponent();
 
             int firstDay = 1;
-            int previosMonth1 = (DateTime.Now.Month == 1) ? (12) : (DateTime.Now.Month - 1);
-            int previosYear1 = (DateTime.Now.Month == 1) ? (DateTime.Now.Year - 1) : DateTime.Now.Year;
             int previosMonth = (DateTime.Now.Month == 1) ? (12) : (DateTime.Now.Month - 1);
             int previosYear = (DateTime.Now.Month == 1) ? (DateTime.Now.Year - 1) : DateTime.Now.Year;
             int lastDay = DateTime.DaysInMonth(previosYear, previosMonth);
     
-            FromDate.Date = new DateTime(previosYear1, previosMonth1, firstDay);
+            FromDate.Date = new DateTime(previosYear, previosMonth, firstDay);
             ToDate.Date = new DateTime(previosYear, previosMonth, lastDay);
         }
 
         private async void Btn_Export_Clicked(object sender, EventArgs e)
         {
-            IMessage Message = DependencyService.Get<IMessage>();
+            IMessage message = DependencyService.Get<IMessage>();
 
             DateTime DeLa = new DateTime(FromDate.Date.Year, FromDate.Date.Month, FromDate.Date.Day, 0, 0, 0);
             DateTime PanaLa = new DateTime(ToDate.Date.Year, ToDate.Date.Month, ToDate.Date.Day, 23, 59, 59);
@@ -47,16 +45,16 @@ namespace FiscalNetMd.ViewModels
             ActivityIndicator.AnimationType = Syncfusion.SfBusyIndicator.XForms.AnimationTypes.CircularMaterial;
 
             await Task.Delay(50);
-            OperationResult OperationResult = new OperationResult(false, "", "", null);
+            OperationResult result = new OperationResult(false, "", "", null);
             await Task.Run(async () =>
             {                   
-                OperationResult = await AppSettings.FiscalDriver.ExportAnafFiles(DeLa, PanaLa, AppSettings.ExportFolder);
+                result = await AppSettings.FiscalDriver.ExportAnafFiles(DeLa, PanaLa, AppSettings.ExportFolder);
             });
 
             ActivityPopup.IsVisible = false;
-            if (OperationResult.Succeded)
+            if (result.Succeded)
             {
-                Message.LongAlert(OperationResult.ResultInfo);
+                message.LongAlert(result.ResultInfo);
 
                 try
                 {

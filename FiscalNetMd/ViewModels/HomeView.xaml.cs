@@ -135,7 +135,6 @@ namespace FiscalNetMd.ViewModels
             // The driver call runs off the UI thread so the busy popup keeps rendering.
             await Task.Run(async () =>
             {
-                var result = new OperationResult(false, "", "");
                  await driver.XReport();
              
                  
@@ -154,7 +153,6 @@ namespace FiscalNetMd.ViewModels
             if (Main != null) { Main.ShwoPopup(true); }
             await Task.Run(async () =>
             {
-                 var result = new OperationResult(false, "", "");
                  await driver.ZReport();
 
                
@@ -185,7 +183,6 @@ namespace FiscalNetMd.ViewModels
                 if (Main != null) { Main.ShwoPopup(true); }
                 await Task.Run(async () =>
                 {
-                    var result = new OperationResult(false, "", "");
                     await driver.CashIn(suma);
                     return;
                 });
@@ -212,7 +209,6 @@ namespace FiscalNetMd.ViewModels
                 if (Main != null) { Main.ShwoPopup(true); }
                 await Task.Run(async () =>
                 {
-                    var result = new OperationResult(false, "", "");
                     await driver.CashOut(suma);
                     return;
                 });
@@ -224,14 +220,12 @@ namespace FiscalNetMd.ViewModels
 
         private async void AnulareBon_Tapped(object sender, EventArgs e)
         {
-            OperationResult result = new OperationResult(false, "", "");
             await driver.AnulareBon();
 
         }
 
         private async void InchidereBon_Tapped(object sender, EventArgs e)
         {
-            OperationResult result = new OperationResult(false, "", "");
             await driver.InchidereBon();
 
         }
