@@ -56,16 +56,16 @@ namespace FiscalNetMd.FiscalDriver
 
         public bool TEST;
 
-        public Tremol(IConnection drv = null, IMessage message = null)
+        public Tremol(IConnection connection = null, IMessage message = null)
         {
             System.Text.Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             TextEncoding = Encoding.GetEncoding("Windows-1252");
 
-            if (drv != null)
+            if (connection != null)
             {
-                this.melvavelConnection = drv;
+                this.melvavelConnection = connection;
             }
-            if (drv == null)
+            if (connection == null)
             {
                 this.melvavelConnection = FiscalNetMd.Utils.Selector.Transport();
             }
@@ -1838,9 +1838,9 @@ namespace FiscalNetMd.FiscalDriver
         /// Formats the command text with the invariant culture and encodes it with TextEncoding,
         /// which the constructor sets to Windows-1252, before it is framed.
         /// </summary>
-        public async Task<byte[]> SendCommand(bool get_reply, string format, params object[] arg0)
+        public async Task<byte[]> SendCommand(bool get_reply, string format, params object[] args)
         {
-            byte[] data_cmd = TextEncoding.GetBytes(string.Format(CultureInfo.InvariantCulture, format, arg0));
+            byte[] data_cmd = TextEncoding.GetBytes(string.Format(CultureInfo.InvariantCulture, format, args));
             byte[] temp = new byte[100];
             string txt = "";
             try
@@ -1932,11 +1932,11 @@ namespace FiscalNetMd.FiscalDriver
             return this.last_response_raw;
         }
 
-        public async Task<string[]> SendCommandGetArray(string format, params object[] arg0)
+        public async Task<string[]> SendCommandGetArray(string format, params object[] args)
         {
             // Splits the reply on ';' and trims spaces from each field. An empty reply gives a
             // single empty field.
-            string input = await this.SendCommandGetString(format, arg0);
+            string input = await this.SendCommandGetString(format, args);
             if (input != null)
             {
                 List<string> list = new List<string>();
@@ -1950,7 +1950,7 @@ namespace FiscalNetMd.FiscalDriver
             return new string[0];
         }
 
-        public async Task<string> SendCommandGetString(string format, params object[] arg0)
+        public async Task<string> SendCommandGetString(string format, params object[] args)
         {
             byte[] temp = new byte[100];
 
@@ -1958,7 +1958,7 @@ namespace FiscalNetMd.FiscalDriver
             // so callers receive text decoded from that buffer instead of an exception.
             try
             {
-                temp = await this.SendCommand(true, format, arg0);
+                temp = await this.SendCommand(true, format, args);
             }
             catch (Exception e)
             {
