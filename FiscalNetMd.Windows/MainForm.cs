@@ -7,7 +7,7 @@ namespace FiscalNetMd.Windows
 {
     /// <summary>
     /// The tray window: a header with the device serial and the connection state over ConfigPage.
-    /// It sits at the bottom right of the screen, hides when it loses focus while HelperClass.Hide
+    /// It sits at the bottom right of the screen, hides when it loses focus while HelperClass.HideOnDeactivate
     /// is true, and comes back on a click on the tray icon.
     /// </summary>
     public partial class MainForm : Form
@@ -38,7 +38,7 @@ namespace FiscalNetMd.Windows
 
         private void MainForm_Deactivate(object sender, EventArgs e)
         {
-            if (HelperClass.Hide)
+            if (HelperClass.HideOnDeactivate)
             {
                 Hide();
             }

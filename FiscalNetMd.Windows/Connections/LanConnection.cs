@@ -1,3 +1,4 @@
+using FiscalNetMd.FiscalDriver;
 using FiscalNetMd.Models;
 using System;
 using System.IO;
@@ -73,17 +74,17 @@ namespace FiscalNetMd.Windows.Connections
                 // connection.
                 if (!tcpClient.Connected)
                 {
-                    int port1 = Convert.ToInt32(Port);
-                    tcpClient.Connect(AppSettings.AdresaEchipament, port1);
+                    int port = Convert.ToInt32(Port);
+                    tcpClient.Connect(AppSettings.AdresaEchipament, port);
                     if (AppSettings.BrandEchipament == "Tremol")
                     {
                         // The password line is sent first, then this single byte; the loop reads
                         // replies until the first byte is '@' (accepted) or an unknown value.
-                        byte[] Buffer = new byte[1] { 9 };
+                        byte[] ping = { Tremol.PING_NEW };
                         var Result = new byte[10];
                         var pswd = Encoding.ASCII.GetBytes("123456\n");
                         tcpClient.GetStream().Write(pswd, 0, pswd.Length);
-                        tcpClient.GetStream().Write(Buffer, 0, Buffer.Length);
+                        tcpClient.GetStream().Write(ping, 0, ping.Length);
                         while (true)
                         {
                             // Only Result[0] is checked; the byte is left over from the previous

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using FiscalNetMd.Models;
+using FiscalNetMd.Services;
 using FiscalNetMd.Utils;
 using FiscalNetMd.Windows.Popups;
 using FiscalNetMd.Windows.Utils;
@@ -109,14 +110,14 @@ namespace FiscalNetMd.Windows.Pages
                 popup.Width = HelperClass.MainForm.Width;
                 popup.Owner = HelperClass.MainForm;
                 popup.TopMost = true;
-                popup.TitleLbl = "Selectare Marca";
+                popup.Title = "Selectare Marca";
                 popup.Items = new System.Collections.Generic.List<Windows.CustomControls.ManuItem>()
             {
-                new Windows.CustomControls.ManuItem(){ Titlelbl="Tremol", Name= "Tremol" , Selected = Brand == "Tremol" }
+                new Windows.CustomControls.ManuItem(){ Title="Tremol", Name= "Tremol" , Selected = Brand == "Tremol" }
             };
                 // Cleared while a popup is open and set back after it closes. Every selector here
                 // does the same.
-                HelperClass.Hide = false;
+                HelperClass.HideOnDeactivate = false;
                 popup.Show();
                 await popup.PageClosedTask;
                 // An empty result, as after Cancel, keeps the current brand.
@@ -126,7 +127,7 @@ namespace FiscalNetMd.Windows.Pages
                 }
                 popup.Close();
                 popup.Dispose();
-                HelperClass.Hide = true;
+                HelperClass.HideOnDeactivate = true;
             }
             catch (Exception)
             {
@@ -147,11 +148,11 @@ namespace FiscalNetMd.Windows.Pages
             // these strings to pick the address dialog.
             popup.Items = new System.Collections.Generic.List<Windows.CustomControls.ManuItem>()
             {
-                new Windows.CustomControls.ManuItem(){ Titlelbl="Serial", Name= "Serial" , Selected = Protocol == "Serial" },
-                new Windows.CustomControls.ManuItem(){ Titlelbl="Lan", Name= "Lan", Selected =Protocol== "Lan" }
+                new Windows.CustomControls.ManuItem(){ Title="Serial", Name= "Serial" , Selected = Protocol == "Serial" },
+                new Windows.CustomControls.ManuItem(){ Title="Lan", Name= "Lan", Selected =Protocol== "Lan" }
             };
-            popup.TitleLbl = "Selectare Protocol";
-            HelperClass.Hide = false;
+            popup.Title = "Selectare Protocol";
+            HelperClass.HideOnDeactivate = false;
             popup.Show();
             await popup.PageClosedTask;
             if (!string.IsNullOrEmpty(popup.Result))
@@ -159,7 +160,7 @@ namespace FiscalNetMd.Windows.Pages
                 Protocol = popup.Result;
             }
             popup.Close();
-            HelperClass.Hide = true;
+            HelperClass.HideOnDeactivate = true;
         }
 
         private void ConfigPage_Load(object sender, EventArgs e)
@@ -185,7 +186,7 @@ namespace FiscalNetMd.Windows.Pages
                     // The placeholder is passed as an empty preset so it is not offered as an
                     // address.
                     popup.Preset = Adress == "Adresa" ? "" : Adress;
-                    HelperClass.Hide = false;
+                    HelperClass.HideOnDeactivate = false;
                     popup.Show();
                     await popup.PageClosedTask;
                     if (!string.IsNullOrEmpty(popup.Result))
@@ -193,7 +194,7 @@ namespace FiscalNetMd.Windows.Pages
                         Adress = popup.Result;
                     }
                     popup.Close();
-                    HelperClass.Hide = true;
+                    HelperClass.HideOnDeactivate = true;
                 }
                 if (protocol == "Lan")
                 {
@@ -208,7 +209,7 @@ namespace FiscalNetMd.Windows.Pages
                     popup.Preset = Adress == "Adresa" ? "" : Adress;
                     popup.Title = "Adresa IP";
                     popup.Message = "Introduceti adresa IP!";
-                    HelperClass.Hide = false;
+                    HelperClass.HideOnDeactivate = false;
                     popup.Show();
                     await popup.PageClosedTask;
                     if (!string.IsNullOrEmpty(popup.Result))
@@ -216,7 +217,7 @@ namespace FiscalNetMd.Windows.Pages
                         Adress = popup.Result;
                     }
                     popup.Close();
-                    HelperClass.Hide = true;
+                    HelperClass.HideOnDeactivate = true;
                 }
             }
         }
@@ -231,7 +232,7 @@ namespace FiscalNetMd.Windows.Pages
             AppSettings.AdresaEchipament = Adress;
             AppSettings.FiscalDriver = Selector.Driver();
             AppSettings.IsInit = true;
-            var result =  await AppSettings.FiscalDriver.TestDriver(1);
+            var result =  await AppSettings.FiscalDriver.TestDriver(FiscalDevice.InfoDevice);
             if (result.Succeded)
             {
                 AppSettings.SerialEchipament = result.ResultInfo;

@@ -28,7 +28,7 @@ namespace FiscalNetMd.Windows.Popups
             tcs = new TaskCompletionSource<bool>();
         }
 
-        public string TitleLbl
+        public string Title
         {
             set
             {

@@ -15,6 +15,6 @@ namespace FiscalNetMd.Windows.Utils
         /// True while no popup is open: the main window then hides when it loses focus, as a
         /// tray window does. The popups clear it while they are open.
         /// </summary>
-        public static bool Hide { get; set; } = true;
+        public static bool HideOnDeactivate { get; set; } = true;
     }
 }

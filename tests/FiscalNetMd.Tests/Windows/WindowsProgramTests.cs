@@ -81,9 +81,9 @@ namespace FiscalNetMd.Tests.Windows
             {
                 var page = Config(form);
                 var brands = await Open<ListPopup>(page, "BrandSelect");
-                Assert.False(HelperClass.Hide);
+                Assert.False(HelperClass.HideOnDeactivate);
                 Click(Find<ManuItem>(brands, "Tremol"));
-                await Until(() => page.Brand == "Tremol" && HelperClass.Hide);
+                await Until(() => page.Brand == "Tremol" && HelperClass.HideOnDeactivate);
 
                 Click(Find<ManuItem>(await Open<ListPopup>(page, "ProtocolSelect"), "Lan"));
                 await Until(() => page.Protocol == "Lan" && !Application.OpenForms.OfType<ListPopup>().Any());
