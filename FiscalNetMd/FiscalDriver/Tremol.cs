@@ -1117,7 +1117,7 @@ namespace FiscalNetMd.FiscalDriver
 
         public async Task<OperationResult> AnulareBon()
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
 
             try
             {
@@ -1125,14 +1125,14 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
-            return fz;
+            return result;
         }
 
         public async Task<OperationResult> CashIn(decimal amount)
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
 
             // Cash in and cash out share one command. Only the sign of the amount tells them
             // apart, so cash out is sent with a leading '-'.
@@ -1142,15 +1142,15 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
 
-            return fz;
+            return result;
         }
 
         public async Task<OperationResult> CashOut(decimal amount)
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
 
             try
             {
@@ -1158,15 +1158,15 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
 
-            return fz;
+            return result;
         }
 
         public async Task<OperationResult> DeschideSertar()
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
 
             try
             {
@@ -1174,24 +1174,24 @@ namespace FiscalNetMd.FiscalDriver
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
 
-            return fz;
+            return result;
         }
 
         public async Task<OperationResult> InchidereBon()
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
             try
             {
                 await SendCommand(true, "8");
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
-            return fz;
+            return result;
         }
 
         /// <summary>
@@ -1200,7 +1200,7 @@ namespace FiscalNetMd.FiscalDriver
         /// </summary>
         public async Task<OperationResult> Rapoarte(DateTime deLa, DateTime panaLa, int type)
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
 
             // The dates are first turned into Z-report numbers, the first on or after deLa and the
             // last up to panaLa. The report commands take these numbers, not dates.
@@ -1266,7 +1266,7 @@ namespace FiscalNetMd.FiscalDriver
                 File.WriteAllText(AppSettings.MainFolder + "/Export/JE/Raport_JE_Perioada " + deLa.ToString("dd.MM.yyyy") + " - " + panaLa.ToString("dd.MM.yyyy") + ".txt", content);
             }
 
-            return fz;
+            return result;
         }
 
         /// <summary>
@@ -1354,16 +1354,16 @@ namespace FiscalNetMd.FiscalDriver
         /// </summary>
         public async Task<OperationResult> MesajDisplay(string rand1, string rand2)
         {
-            OperationResult fz = new OperationResult(true, "", "", null);
+            OperationResult result = new OperationResult(true, "", "", null);
             try
             {
                 await SendCommand(true, "${0};{1}", fix_len(rand1, 20), fix_len(rand2, 20));
             }
             catch (Exception e)
             {
-                fz = new OperationResult(false, e.Message, "", null);
+                result = new OperationResult(false, e.Message, "", null);
             }
-            return fz;
+            return result;
         }
 
         /// <summary>
