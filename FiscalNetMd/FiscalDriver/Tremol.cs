@@ -252,26 +252,26 @@ namespace FiscalNetMd.FiscalDriver
                                             // value. Discounts are sent negative and markups
                                             // positive. The value kinds are absolute, and the
                                             // percentage kinds set discount_in_percent.
-                                            string disctmp = GetNextPozDiscountType(pozCurenta);
+                                            string discountType = GetNextPozDiscountType(pozCurenta);
                                             decimal discVal = 0;
                                             bool discount_in_percent = true;
-                                            if (disctmp != "")
+                                            if (discountType != "")
                                             {
-                                                if (disctmp == "DiscountVal")
+                                                if (discountType == "DiscountVal")
                                                 {
                                                     discount_in_percent = false;
                                                     discVal = -this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "MajVal")
+                                                if (discountType == "MajVal")
                                                 {
                                                     discount_in_percent = false; // adaos valoric
                                                     discVal = this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "DiscountProc")  // discount procentual
+                                                if (discountType == "DiscountProc")  // discount procentual
                                                 {
                                                     discVal = -this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "MajProc")  // adaos procentual
+                                                if (discountType == "MajProc")  // adaos procentual
                                                 {
                                                     discVal = this.GetNextPozDiscountValue(pozCurenta);
                                                 }
@@ -366,25 +366,25 @@ namespace FiscalNetMd.FiscalDriver
                                     {
                                         try
                                         {
-                                            string disctmp = GetNextPozDiscountType(pozCurenta);
+                                            string discountType = GetNextPozDiscountType(pozCurenta);
                                             decimal discVal = 0;
                                             bool discount_in_percent = true;
-                                            if (disctmp != "")
+                                            if (discountType != "")
                                             {
-                                                if (disctmp == "DiscountProc")  // discount procentual
+                                                if (discountType == "DiscountProc")  // discount procentual
                                                 {
                                                     discVal = -this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "MajProc")  // adaos procentual
+                                                if (discountType == "MajProc")  // adaos procentual
                                                 {
                                                     discVal = this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "DiscountVal")
+                                                if (discountType == "DiscountVal")
                                                 {
                                                     discount_in_percent = false;
                                                     discVal = -this.GetNextPozDiscountValue(pozCurenta);
                                                 }
-                                                if (disctmp == "MajVal")
+                                                if (discountType == "MajVal")
                                                 {
                                                     discount_in_percent = false; // adaos valoric
                                                     discVal = this.GetNextPozDiscountValue(pozCurenta);
@@ -444,8 +444,7 @@ namespace FiscalNetMd.FiscalDriver
                                     // The device subtotal sets the amount still due. Non-cash
                                     // payments (PaymentPoz other than 1) are sent first and cash
                                     // last, so any change can only come from cash.
-                                    decimal subtotalDecimal = await Subtotal(0, false, false, false);
-                                    sumaRamasa = subtotalDecimal;
+                                    sumaRamasa = await Subtotal(0, false, false, false);
                                     foreach (ReceiptPayment paymentLine in receipt.ReceiptPayments)
                                     {
                                         if (paymentLine.PaymentPoz != 1)
@@ -644,8 +643,7 @@ namespace FiscalNetMd.FiscalDriver
                                 }
                                 else
                                 {
-                                    decimal subtotalDecimal = await Subtotal(0, false, false, false);
-                                    sumaRamasa = subtotalDecimal;
+                                    sumaRamasa = await Subtotal(0, false, false, false);
                                     foreach (ReceiptPayment paymentLine in receipt.ReceiptPayments)
                                     {
                                         if (paymentLine.PaymentPoz != 1)
@@ -1807,13 +1805,11 @@ namespace FiscalNetMd.FiscalDriver
                 }
             }
             string response = await this.SendCommandGetString(command);
-            decimal number = new decimal();
             try
             {
                 // The reply is parsed with the invariant culture after spaces and ';' are trimmed.
-                // A reply that cannot be parsed becomes error 0x106.
-                number = s2d(response);
-                return number;
+                // A reply that cannot be parsed becomes error Status106.
+                return s2d(response);
             }
             catch
             {
